@@ -1,0 +1,48 @@
+using System;
+
+using System.Windows;
+using System.Windows.Controls;
+
+using Eldenix;
+using Eldenix.Windows;
+
+using Eldenix.RPC;
+using Eldenix.Utils;
+
+namespace Eldenix.Windows {
+	public partial class StartWindow : BaseWindow {
+		public StartWindow() {
+			InitializeComponent();
+			InternetStateWatcher.InternetStateChanged += new InternetStateChangedHandler(InternetStateWatcher_InternetStateChanged);
+			InternetStateWatcher_InternetStateChanged();
+			Title = "Eldenix";
+		}
+
+		protected override void OnClosed(EventArgs e) {
+			InternetStateWatcher.InternetStateChanged -= new InternetStateChangedHandler(InternetStateWatcher_InternetStateChanged);
+		}
+
+		void InternetStateWatcher_InternetStateChanged() {
+			txt_blocker.Text = InternetStateWatcher.IsInternetAvailable ? Lang.current.initialization : Lang.current.waiting_for_internet_connection;
+		}
+
+		private void btn_proxy_Click(object sender, RoutedEventArgs e) {
+			ProxyDialog dialog = new ProxyDialog();
+			dialog.Owner = this;
+			bool? result = dialog.ShowDialog();
+			if (result.HasValue && result == true) {
+				InternetStateWatcher.refresh();
+			}
+		}
+
+		private void btn_exit_Click(object sender, RoutedEventArgs e) {
+			if (Application.Current != null) Application.Current.Shutdown(0);
+		}
+
+		protected override void Localize() {
+			txt_blocker.Text = InternetStateWatcher.IsInternetAvailable ? Lang.current.initialization : Lang.current.waiting_for_internet_connection;
+			btn_proxy.Content = Lang.current.proxy_settings;
+			btn_exit.Content = Lang.current.exit;
+		}
+	}
+}

@@ -1,0 +1,173 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Windows.Media.Imaging;
+using Eldenix.Preferences;
+using Eldenix.Utils;
+
+namespace Eldenix.Connection.Models
+{
+	public class Country
+	{
+		public static readonly Country AUTO = new Country("AUTO", CountryTypes.AUTO);
+
+		public const string AUTO_CODE = "AUTO";
+
+		public readonly string code;
+
+		public readonly int priority;
+
+		public readonly CountryTypes type;
+
+		public readonly List<Server> servers;
+
+		private Server selectedServer = Server.AUTO;
+
+		public Server getSelectedServer
+		{
+			get
+			{
+				return this.selectedServer;
+			}
+		}
+
+		public Server getBestServer
+		{
+			get
+			{
+				Server result = null;
+				int num = 2147483647;
+				
+				using (List<Server>.Enumerator enumerator = this.servers.GetEnumerator())
+				{
+					while (enumerator.MoveNext())
+					{
+						Server server = enumerator.Current;
+						
+						if (server.priority > 0 && server.priority < num)
+						{
+							num = server.priority;
+							result = server;
+						}
+					}
+				}
+				
+				return result;
+			}
+		}
+
+		public BitmapImage getFlag
+		{
+			get
+			{
+				return ResourceLoader.loadResFlag(this.code);
+			}
+		}
+
+		public string getName
+		{
+			get
+			{
+				if (this.type == CountryTypes.AUTO)
+				{
+					return Lang.current.auto;
+				}
+				return Country.decode(this.code);
+			}
+		}
+
+		private static int compareByPriority(Server s1, Server s2)
+		{
+			return s1.priority - s2.priority;
+		}
+
+		public Country(string _code, string _priority, List<Server> _servers)
+		{
+			this.code = _code.ToUpper();
+			this.priority = int.MaxValue;
+			int.TryParse(_priority, out this.priority);
+			this.type = CountryTypes.AVAILABLE;
+			this.servers = _servers;
+			this.servers.Sort(new Comparison<Server>(Country.compareByPriority));
+			this.servers.Insert(0, Server.AUTO);
+		}
+
+		public Country(string _code, CountryTypes _type = CountryTypes.UNAVAILABLE)
+		{
+			this.code = _code.ToUpper();
+			this.priority = int.MaxValue;
+			this.type = _type;
+		}
+
+		public void selectServer(Server _server)
+		{
+			this.selectedServer = _server;
+		}
+
+		public static string decode(string _code)
+		{
+			if (_code == "" || _code == "NA")
+			{
+				return "Unknown";
+			}
+			if (_code == "UK")
+			{
+				_code = "GB";
+			}
+			else if (_code == "USA")
+			{
+				_code = "US";
+			}
+			else if (_code == "CY")
+			{
+				return "Cyprus";
+			}
+			else if (_code == "GH")
+			{
+				return "Ghana";
+			}
+			else if (_code == "KS")
+			{
+				return "Unknown";
+			}
+			else if (_code == "UG")
+			{
+				return "Uganda";
+			}
+			else if (_code == "MD")
+			{
+				return "Moldova";
+			}
+			
+			try
+			{
+				RegionInfo info = new RegionInfo(_code);
+				
+				return info.DisplayName;
+			}
+			catch
+			{
+				;
+			}
+			
+			
+			CultureInfo[] cultures = CultureInfo.GetCultures(CultureTypes.InstalledWin32Cultures | CultureTypes.SpecificCultures);
+			
+			foreach (CultureInfo culture in cultures)
+			{
+				if (culture.LCID != 127)
+				{
+					RegionInfo info = new RegionInfo(culture.LCID);
+					
+					if (info.TwoLetterISORegionName == _code)
+					{
+						return info.DisplayName;
+					}
+				}
+			}
+			
+			
+			return _code;
+		}
+	}
+}

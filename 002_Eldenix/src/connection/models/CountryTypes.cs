@@ -1,0 +1,14 @@
+/*
+ * Names the kinds a country entry can take: AVAILABLE, AUTO or UNAVAILABLE.
+ */
+using Eldenix.url;
+
+namespace Eldenix.connection.models
+{
+    public enum CountryTypes
+    {
+        AVAILABLE,
+        AUTO,
+        UNAVAILABLE
+    }
+}

@@ -1,0 +1,18 @@
+/*
+ * Immutable FAQ entry. The first constructor argument is stored as question and the second as
+ * answer.
+ */
+namespace Eldenix.help.models
+{
+    public class FaqItem
+    {
+        public readonly string question;
+        public readonly string answer;
+
+        public FaqItem(string _content, string _question)
+        {
+            question = _content;
+            answer = _question;
+        }
+    }
+}

@@ -1,0 +1,37 @@
+using System;
+using System.Windows.Controls;
+
+using Eldenix.payment.models;
+using Eldenix.payment.views;
+using Eldenix.utils;
+using Eldenix.views;
+
+namespace Eldenix.payment.views
+{
+	public partial class CouponView : BaseUserControl
+	{
+		private Coupon coupon;
+
+		public CouponView( Coupon _coupon )
+		{
+			InitializeComponent();
+
+			coupon = _coupon;
+		}
+
+		protected override void OnLocalized()
+		{
+			switch ( coupon.type )
+			{
+				case CouponType.DAYS:
+					Int32 d = 0;
+					Int32.TryParse( coupon.value, out d );
+					textCouponDescription.Text = Lang.current.added_days + " " + Time.toDays( d );
+					break;
+				case CouponType.BONUS:
+					textCouponDescription.Text = Lang.current.added_lifetime + " " + coupon.value + " %";
+					break;
+			}
+		}
+	}
+}

@@ -1,0 +1,12 @@
+namespace Eldenix.Utils
+{
+    public delegate void InternetStateChangedHandler();
+    public delegate void LanguageChangedHandler();
+
+    public enum NotifyType
+    {
+        INFO,
+        WARNING,
+        ERROR
+    }
+}
