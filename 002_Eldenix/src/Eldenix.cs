@@ -4,7 +4,6 @@
  */
 using Eldenix.api;
 using Eldenix.connection.models;
-using Eldenix.url;
 using Eldenix.utils;
 using Eldenix.payment.models;
 using Eldenix.settings.models;

@@ -6,7 +6,6 @@
  * delegate.
  */
 using Eldenix.connection.models;
-using Eldenix.url;
 using System.Collections.Generic;
 using Eldenix.payment.models;
 using Newtonsoft.Json;

@@ -11,12 +11,9 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Threading;
 using Eldenix.auth;
-using Eldenix.browser.models;
 using Eldenix.help.models;
 using Eldenix.utils;
-using Eldenix.utils.models;
 using Eldenix.views;
-using Eldenix.net;
 using Eldenix.help.views;
 using System.Management;
 

@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
-using Eldenix.url;
 using Eldenix.log.models;
 using Eldenix.log;
 using Newtonsoft.Json;

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Eldenix.resources.strings;
 
 namespace Eldenix.views {
     public abstract class BasePageHostWindow : BaseWindow {

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Input;
 using Eldenix.utils;
 using Eldenix.log.views;
-using Eldenix.resources.strings;
 
 namespace Eldenix.views {
     public abstract class BaseWindow : Window {

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Eldenix.api;
 using Eldenix.main;
-using Eldenix.resources.strings;
 using Eldenix.views;
 
 namespace Eldenix.auth.views {

@@ -1,7 +1,6 @@
 /*
  * Names the kinds a country entry can take: AVAILABLE, AUTO or UNAVAILABLE.
  */
-using Eldenix.url;
 
 namespace Eldenix.connection.models
 {

@@ -1,5 +1,3 @@
-using Eldenix.json.com.eldenix;
-using Eldenix.json.net.openvpn;
 
 namespace Eldenix.connection.models
 {

@@ -1,4 +1,3 @@
-using Eldenix.json.connection;
 using Eldenix.utils;
 
 namespace Eldenix.connection.models

@@ -12,6 +12,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Eldenix.connection.models;
 using Eldenix.utils;
+using Eldenix.views;
 using System.Windows.Controls.Primitives;
 
 namespace Eldenix.connection.views

@@ -1,4 +1,3 @@
-using Eldenix.json.account;
 
 namespace Eldenix.payment.models
 {

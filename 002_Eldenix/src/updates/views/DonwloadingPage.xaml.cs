@@ -5,7 +5,6 @@
  */
 using System.Windows;
 using System.Windows.Controls;
-using Eldenix.app;
 using Eldenix.utils;
 
 namespace Eldenix.updates.views
