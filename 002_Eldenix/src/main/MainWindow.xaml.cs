@@ -194,7 +194,7 @@ namespace Eldenix.main {
 				// Menu Items for Membership
 
 				foreach (Subscription s in subscriptions) {
-					if (s.type == SubscriptionType.MEMBERSHIP) {
+					if (s.type == SubscriptionType.SIMPLE) {
 						menuItemPayments.Items.Add(createPaymentMenuItem(s));
 					}
 				}

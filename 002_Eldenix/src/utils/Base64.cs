@@ -3,7 +3,7 @@ using System.IO;
 using System.Text;
 using System.Windows.Media.Imaging;
 
-namespace Eldenix.Utils
+namespace Eldenix.utils
 {
     static class Base64
     {
@@ -33,7 +33,7 @@ namespace Eldenix.Utils
             }
         }
 
-        public static BitmapImage base64ToImage(string _input)
+        public static BitmapImage base64ToImageIgnoreErrors(string _input)
         {
             try
             {

@@ -1,6 +1,6 @@
 using System.Windows.Media;
 
-namespace Eldenix.Utils
+namespace Eldenix.utils
 {
     static class DefaultBrushes
     {
@@ -8,6 +8,8 @@ namespace Eldenix.Utils
             red,
             blue,
             green,
+            gray,
+            lightGray,
             black,
             white;
         
@@ -16,6 +18,8 @@ namespace Eldenix.Utils
             red = (Brush)new BrushConverter().ConvertFrom("#D6001A");
             blue = (Brush)new BrushConverter().ConvertFrom("#007CB1");
             green = (Brush)new BrushConverter().ConvertFrom("#00AB11");
+            gray = (Brush)new BrushConverter().ConvertFrom("#808080");
+            lightGray = (Brush)new BrushConverter().ConvertFrom("#D3D3D3");
             black = (Brush)new BrushConverter().ConvertFrom("#000000");
             white = (Brush)new BrushConverter().ConvertFrom("#FFFFFF");
         }

@@ -86,4 +86,9 @@ namespace Eldenix.utils
         /// </summary>
         Paused = 0x8
     }
+
+    [ComImport]
+    [Guid("56FDF344-FD6D-11d0-958A-006097C9A090")]
+    [ClassInterface(ClassInterfaceType.None)]
+    internal class CTaskbarList { }
 }

@@ -118,7 +118,7 @@ namespace Eldenix.connection.openvpn
             OpenVpnConnectionStates state = OpenVpnConnectionStates.CONNECTING;
             Enum.TryParse(data[1], out state);
             
-            utils.Invoker.Invoke(OpenVpnConnectionStateChanged, state);
+            Eldenix.utils.Invoker.Invoke(OpenVpnConnectionStateChanged, state);
         }
 
         private void processHold()

@@ -131,7 +131,7 @@ namespace Eldenix.connection.openvpn
 
             sb.AppendLine("verb 3");
 
-            if (Settings.protocol == Protocol.TCP)
+            if (Settings.protocol == Protocols.TCP)
             {
                 sb.AppendLine("proto tcp-client");
                 sb.AppendLine("connect-retry-max 1");

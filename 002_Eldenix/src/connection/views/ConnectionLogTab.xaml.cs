@@ -45,8 +45,8 @@ namespace Eldenix.connection.views
 
         protected override void OnLocalized()
         {
-            buttonClearConnectionLog.Content = utils.Lang.current.clear;
-            toggleButtonAutoScroll.Content = utils.Lang.current.auto_scroll;
+            buttonClearConnectionLog.Content = Eldenix.utils.Lang.current.clear;
+            toggleButtonAutoScroll.Content = Eldenix.utils.Lang.current.auto_scroll;
         }
 
         public void addConnectionLogItem(log.models.ConnectionLogItem _connectionLogItem)

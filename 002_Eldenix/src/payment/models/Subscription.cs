@@ -25,7 +25,7 @@ namespace Eldenix.payment.models
 
         public override string ToString() {
             switch (type) {
-                case SubscriptionType.TIMED:
+                case SubscriptionType.SIMPLE:
                     // A known id gives a label such as "1" followed by the localized week word;
                     // any other timed id is returned unchanged.
                     switch (id) {

@@ -2,28 +2,28 @@ using System;
 using System.Net.NetworkInformation;
 using System.Windows.Threading;
 
-namespace Eldenix.Utils
+namespace Eldenix.utils
 {
-    public static class InternetStateWatcher
+    public static class NetworkState
     {
-        static bool isInternetAvailable = false;
+        static bool isNetworkAvailable = false;
         static DispatcherTimer refresher;
 
-        public static bool IsInternetAvailable { get { return isInternetAvailable; } }
+        public static bool IsNetworkAvailable { get { return isNetworkAvailable; } }
 
-        public static event InternetStateChangedHandler InternetStateChanged;
+        public static event VoidHandler NetworkStateChanged;
 
-        static InternetStateWatcher()
+        static NetworkState()
         {
-            NetworkChange.NetworkAvailabilityChanged += (_, __) => InternetStateWatcher.refresh();
+            NetworkChange.NetworkAvailabilityChanged += (_, __) => NetworkState.update();
 
             refresher = new DispatcherTimer() { Interval = TimeSpan.FromSeconds(30) };
-            refresher.Tick += (_, __) => InternetStateWatcher.refresh();
+            refresher.Tick += (_, __) => NetworkState.update();
 
-            refresh();
+            update();
         }
         
-        public static void refresh()
+        public static void update()
         {
             if (NetworkInterface.GetIsNetworkAvailable())
             {
@@ -52,9 +52,9 @@ namespace Eldenix.Utils
             if (_state) refresher.Stop();
             else refresher.Start();
 
-            if (_state == isInternetAvailable) return;
-            isInternetAvailable = _state;
-            Invoker.Invoke(InternetStateChanged);
+            if (_state == isNetworkAvailable) return;
+            isNetworkAvailable = _state;
+            Invoker.Invoke(NetworkStateChanged);
         }
     }
 }
