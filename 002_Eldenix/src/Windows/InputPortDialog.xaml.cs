@@ -3,33 +3,17 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Text.RegularExpressions;
 
-using Eldenix.Utils;
+using Eldenix.utils;
+using Eldenix.views;
 
 namespace Eldenix.Windows {
 	public partial class InputPortDialog : BaseWindow {
 
-		private readonly Regex DIGITS = new Regex("[0-9]+");
-
-		public InputPortDialog() {
+		public InputPortDialog(string _title) {
 			InitializeComponent();
-			Title = Lang.current.input_dialog;
-			text.Text = Lang.current.input_port_number;
+			Title = _title;
+			text.Text = Lang.current.specify_out_port;
 			btn_cancel.Content = Lang.current.cancel;
-		}
-
-		private void txt_PreviewTextInput(object sender, TextCompositionEventArgs e) {
-			if (!DIGITS.IsMatch(e.Text)) e.Handled = true;
-		}
-
-		private void txt_TextChanged(object sender, TextChangedEventArgs e) {
-			TextBox src = sender as TextBox;
-
-			int val = 0;
-			int.TryParse(src.Text, out val);
-			if (val > 65535) val = 65535;
-
-			src.Text = val.ToString();
-			src.Select(src.Text.Length, 0);
 		}
 
 		private void btn_ok_Click(object sender, RoutedEventArgs e) {

@@ -5,31 +5,25 @@ using System.ComponentModel;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 
-using Eldenix.Connection;
-using Eldenix.Utils;
+using Eldenix.utils;
 using Eldenix.Properties;
-using Eldenix.Preferences;
-using Eldenix.RPC;
+using Eldenix.views;
 
-namespace Eldenix.Windows {
+namespace Eldenix.settings.views {
 	/// <summary>
-	/// ChangePasswordWindow.xaml
+	/// ChangePasswordDialog.xaml
 	/// </summary>
-	public partial class ChangePasswordWindow : BaseWindow {
-
-		public const int ERR_FIELDS_NOT_FIELD = 200;
-		public const int ERR_WRONG_OLD_PASS = 201;
-		public const int ERR_PASSWORDS_MISTMACH = 202;
+	public partial class ChangePasswordDialog : BaseWindow {
 
 		private int lastErr;
 		private bool isBlocked;
 
-		public ChangePasswordWindow() {
+		public ChangePasswordDialog() {
 			InitializeComponent();
 			
-			Rpc.eChangePassword += new RpcChangePasswordHandler(api_eChangePass);
-			Rpc.eError += new RpcErrorHandler(api_eError);
-			InternetStateWatcher.InternetStateChanged += InternetStateWatcher_InternetStateChanged;
+			App.getSettingsManager.PasswordChanged += api_eChangePass;
+			App.getSettingsManager.PasswordChangeFailed += api_eError;
+			NetworkState.NetworkStateChanged += InternetStateWatcher_InternetStateChanged;
 			InternetStateWatcher_InternetStateChanged();
 
 			text_error.Visibility = Visibility.Collapsed;
@@ -41,9 +35,9 @@ namespace Eldenix.Windows {
 				e.Cancel = true;
 				return;
 			}
-			Rpc.eChangePassword -= new RpcChangePasswordHandler(api_eChangePass);
-			Rpc.eError -= new RpcErrorHandler(api_eError);
-			InternetStateWatcher.InternetStateChanged -= InternetStateWatcher_InternetStateChanged;
+			App.getSettingsManager.PasswordChanged -= api_eChangePass;
+			App.getSettingsManager.PasswordChangeFailed -= api_eError;
+			NetworkState.NetworkStateChanged -= InternetStateWatcher_InternetStateChanged;
 		}
 
 		//==========================================================================================================
@@ -54,8 +48,6 @@ namespace Eldenix.Windows {
 		}
 
 		private void api_eChangePass() {
-			Pref.password = pwd_newpass.Password;
-			Pref.save();
 			isBlocked = false;
 			DialogResult = true;
 		}
@@ -86,7 +78,7 @@ namespace Eldenix.Windows {
 		//==========================================================================================================
 		// PRIVATE
 
-		protected override void Localize() {
+		protected override void OnLocalized() {
 			Title = Lang.current.change_password;
 
 			text_oldpass.Text = Lang.current.old_password;
@@ -121,7 +113,7 @@ namespace Eldenix.Windows {
 		}
 
 		private void InternetStateWatcher_InternetStateChanged() {
-			if (InternetStateWatcher.IsInternetAvailable) {
+			if (NetworkState.IsNetworkAvailable) {
 				unblock();
 			} else {
 				block(Lang.current.waiting_for_internet_connection, false);
@@ -136,21 +128,21 @@ namespace Eldenix.Windows {
 			string _cfr = pwd_confirmPass.Password.Trim();
 
 			if (String.IsNullOrEmpty(_old) || String.IsNullOrEmpty(_new) || String.IsNullOrEmpty(_cfr)) {
-				showErr(ERR_FIELDS_NOT_FIELD);
+				showErr(SettingsManager.ERROR_FIELDS_ARE_EMPTY);
 				return;
 			}
 			
-			if (_old != Pref.password) {
-				showErr(ERR_WRONG_OLD_PASS);
+			if (_old != Settings.password) {
+				showErr(SettingsManager.ERROR_OLD_PASSWORD_INCORRECT);
 				return;
 			}
 
 			if (_new != _cfr ) {
-				showErr(ERR_PASSWORDS_MISTMACH);
+				showErr(SettingsManager.ERROR_PASSWORDS_MISSMATCH);
 				return;
 			}
 
-			Rpc.rChangePassword(Base64.encode(_new));
+			App.getSettingsManager.changePassword(_new);
 		}
 		
 		private void showErr(int _errCode) {
@@ -159,15 +151,9 @@ namespace Eldenix.Windows {
 			lastErr = _errCode;
 
 			switch (_errCode) {
-				case ERR_FIELDS_NOT_FIELD: text_error.Text = Lang.current.all_fields_should_be_filled_in; break;
-				case ERR_WRONG_OLD_PASS: text_error.Text = Lang.current.wrong_old_password; break;
-				case ERR_PASSWORDS_MISTMACH: text_error.Text = Lang.current.passwords_do_not_match; break;
-				
-				// Ошибки причиной которых является неверные изменения в API сервера
-				case 7: text_error.Text = Lang.current.wrong_old_password; break;
-				case 102:
-				case 100: text_error.Text = Lang.current.internal_server_error; break;
-				case 101:
+				case SettingsManager.ERROR_FIELDS_ARE_EMPTY: text_error.Text = Lang.current.all_fields_should_be_filled_in; break;
+				case SettingsManager.ERROR_OLD_PASSWORD_INCORRECT: text_error.Text = Lang.current.wrong_old_password; break;
+				case SettingsManager.ERROR_PASSWORDS_MISSMATCH: text_error.Text = Lang.current.passwords_do_not_match; break;
 				default: text_error.Text = "NOT SPECIFIED " + _errCode; break;
 			}
 		}
