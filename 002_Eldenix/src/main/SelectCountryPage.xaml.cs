@@ -123,11 +123,6 @@ namespace Eldenix.main
             menuItemSortByPriority.IsChecked = !Settings.sortCountriesByName;
         }
 
-        private void buttonBack_Click(object sender, RoutedEventArgs e)
-        {
-            switchPage(new MainPage(hostWindow));
-        }
-
         private void buttonSort_Click(object sender, RoutedEventArgs e)
         {
             buttonSort.ContextMenu.Placement = PlacementMode.Bottom;
@@ -148,7 +143,6 @@ namespace Eldenix.main
 
         protected override void OnLocalized()
         {
-            buttonBack.Content = Lang.current.back;
             buttonSort.Content = Lang.current.sort;
             menuItemSortByName.Header = Lang.current.sort_by_name;
             menuItemSortByPriority.Header = Lang.current.sort_by_priority;
