@@ -114,7 +114,7 @@ namespace Eldenix.main
 
             lineProgressBarTimer.Visibility = Visibility.Collapsed;
 
-            bool isTimerMode = App.getConnectionManager.getAvailableSeconds > 60*60*24;
+            bool isTimerMode = App.getConnectionManager.getAvailableSeconds >= 60*60*24;
             this.isShowingTimer = !isTimerMode;
             bool isVisible = App.getConnectionManager.getAvailableSeconds > 0;
 

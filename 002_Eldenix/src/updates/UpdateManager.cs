@@ -58,7 +58,7 @@ namespace Eldenix.updates
                             return;
 
                         Process.Start(updatesFilename);
-                        Application.Current.Shutdown(0);
+                        App.close();
                     };
 
                     downloadClient.DownloadProgressChanged += delegate(object sender, DownloadProgressChangedEventArgs e)
