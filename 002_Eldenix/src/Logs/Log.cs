@@ -85,7 +85,7 @@ namespace Eldenix.Logs
         {
             try
             {
-                Process.Start(App.LOG_FILE);
+                Process.Start(Eldenix.utils.Paths.LOG_FILE);
             }
             catch
             { }
@@ -98,7 +98,7 @@ namespace Eldenix.Logs
         {
             try
             {
-                Process.Start(App.WORK_DIR);
+                Process.Start(Eldenix.utils.Paths.WORK_DIR);
             }
             catch
             { }
@@ -169,7 +169,7 @@ namespace Eldenix.Logs
                     sb.AppendLine(li.ToString());
             }
 
-            File.AppendAllText(App.LOG_FILE, sb.ToString());
+            File.AppendAllText(Eldenix.utils.Paths.LOG_FILE, sb.ToString());
         }
 
         public static string getExcInfo(Exception exception)

@@ -32,8 +32,8 @@ namespace Eldenix.Logs
 
             Log.NewMessage += Log_NewMessage;
             ConnectionLog.NewMessage += ConnectionLog_NewMessage;
-            Connector.ConnectionAbilityChanged += connector_ConnectionAbilityChanged;
-            text_con_state.Text = Connector.getConAbility.ToString();
+            App.getConnectionManager.ConnectionAbilityChanged += connector_ConnectionAbilityChanged;
+            text_con_state.Text = App.getConnectionManager.getConnectionAbility.ToString();
             
             colorize();
                         
@@ -53,7 +53,7 @@ namespace Eldenix.Logs
         {
             Log.NewMessage -= Log_NewMessage;
             ConnectionLog.NewMessage -= ConnectionLog_NewMessage;
-            Connector.ConnectionAbilityChanged -= connector_ConnectionAbilityChanged;
+            App.getConnectionManager.ConnectionAbilityChanged -= connector_ConnectionAbilityChanged;
 
             lv_log.ItemsSource = null;
             entityList.Clear();
@@ -124,7 +124,7 @@ namespace Eldenix.Logs
 
         private void connector_ConnectionAbilityChanged()
         {
-            text_con_state.Text = Connector.getConAbility.ToString();
+            text_con_state.Text = App.getConnectionManager.getConnectionAbility.ToString();
         }
 
         #region Control methods

@@ -23,21 +23,21 @@ namespace Eldenix.Models
                 case "1h":
                     return "Free hour";
                 case "3h":
-                    return "3 " + App.lang.hours23;
+                    return "3 " + Eldenix.utils.Lang.current.hours23;
                 case "1d":
-                    return "1 " + App.lang.day;
+                    return "1 " + Eldenix.utils.Lang.current.day;
                 case "1w":
-                    return "1 " + App.lang.week;
+                    return "1 " + Eldenix.utils.Lang.current.week;
                 case "1m":
-                    return "1 " + App.lang.month;
+                    return "1 " + Eldenix.utils.Lang.current.month;
                 case "2m":
-                    return "2 " + App.lang.months23;
+                    return "2 " + Eldenix.utils.Lang.current.months23;
                 case "3m":
-                    return "3 " + App.lang.months23;
+                    return "3 " + Eldenix.utils.Lang.current.months23;
                 case "6m":
-                    return "6 " + App.lang.months;
+                    return "6 " + Eldenix.utils.Lang.current.months;
                 case "1y":
-                    return "1 " + App.lang.year;
+                    return "1 " + Eldenix.utils.Lang.current.year;
                 default:
                     // Any code not listed, including null, falls through to this fixed marker
                     // instead of throwing.

@@ -10,8 +10,8 @@ namespace Eldenix.Preferences {
         private const string LEGACY_FILENAME = "pref.dat";
         private const string FILENAME = "pref.cdat";
         private static readonly byte[] entropy = { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
-        private static readonly string filePath = Path.Combine(App.WORK_DIR, FILENAME);
-        private static readonly string legacyFilePath = Path.Combine(App.WORK_DIR, LEGACY_FILENAME);
+        private static readonly string filePath = Path.Combine(Eldenix.utils.Paths.WORK_DIR, FILENAME);
+        private static readonly string legacyFilePath = Path.Combine(Eldenix.utils.Paths.WORK_DIR, LEGACY_FILENAME);
         public static string username;
         public static string password;
         public static string paycode;

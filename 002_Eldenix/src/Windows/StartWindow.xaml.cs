@@ -13,17 +13,17 @@ namespace Eldenix.Windows {
 	public partial class StartWindow : BaseWindow {
 		public StartWindow() {
 			InitializeComponent();
-			InternetStateWatcher.InternetStateChanged += new InternetStateChangedHandler(InternetStateWatcher_InternetStateChanged);
+			Eldenix.utils.NetworkState.NetworkStateChanged += new VoidHandler(InternetStateWatcher_InternetStateChanged);
 			InternetStateWatcher_InternetStateChanged();
 			Title = "Eldenix";
 		}
 
 		protected override void OnClosed(EventArgs e) {
-			InternetStateWatcher.InternetStateChanged -= new InternetStateChangedHandler(InternetStateWatcher_InternetStateChanged);
+			Eldenix.utils.NetworkState.NetworkStateChanged -= new VoidHandler(InternetStateWatcher_InternetStateChanged);
 		}
 
 		void InternetStateWatcher_InternetStateChanged() {
-			txt_blocker.Text = InternetStateWatcher.IsInternetAvailable ? Lang.current.initialization : Lang.current.waiting_for_internet_connection;
+			txt_blocker.Text = Eldenix.utils.NetworkState.IsNetworkAvailable ? Lang.current.initialization : Lang.current.waiting_for_internet_connection;
 		}
 
 		private void btn_proxy_Click(object sender, RoutedEventArgs e) {
@@ -31,7 +31,7 @@ namespace Eldenix.Windows {
 			dialog.Owner = this;
 			bool? result = dialog.ShowDialog();
 			if (result.HasValue && result == true) {
-				InternetStateWatcher.refresh();
+				Eldenix.utils.NetworkState.update();
 			}
 		}
 
@@ -40,7 +40,7 @@ namespace Eldenix.Windows {
 		}
 
 		protected override void Localize() {
-			txt_blocker.Text = InternetStateWatcher.IsInternetAvailable ? Lang.current.initialization : Lang.current.waiting_for_internet_connection;
+			txt_blocker.Text = Eldenix.utils.NetworkState.IsNetworkAvailable ? Lang.current.initialization : Lang.current.waiting_for_internet_connection;
 			btn_proxy.Content = Lang.current.proxy_settings;
 			btn_exit.Content = Lang.current.exit;
 		}

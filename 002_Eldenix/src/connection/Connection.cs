@@ -1,6 +1,6 @@
 using Eldenix.Connection.Models;
 using Eldenix.Logs;
-using Eldenix.Main;
+using Eldenix.main;
 using Eldenix.Properties;
 using Eldenix.RPC;
 using Eldenix.RPC.Controllers;

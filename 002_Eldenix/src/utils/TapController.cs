@@ -5,7 +5,7 @@ namespace Eldenix.Utils
 {
     public static class TapController
     {
-        static readonly string DRIVER_DIR = Path.Combine(App.INSTALL_DIR, @"OpenVPN\driver");
+        static readonly string DRIVER_DIR = Path.Combine(Eldenix.utils.Paths.INSTALL_DIR, @"OpenVPN\driver");
         static readonly string DRIVER = Path.Combine(DRIVER_DIR, "OemWin2k.inf");
         static readonly string TAPINSTALL = Path.Combine(DRIVER_DIR, "tapinstall.exe");
 

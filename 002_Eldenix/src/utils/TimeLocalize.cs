@@ -22,7 +22,7 @@ namespace Eldenix.Utils
 		/// </summary>
 		public static String getTime(Int32 _count, TimeUnits _units)
 		{
-			Lang lang = App.lang;
+			Eldenix.utils.Lang lang = Eldenix.utils.Lang.current;
 			Byte postfix = getPostfix(_count);
 			String str = _count + " ";
 			switch (_units)

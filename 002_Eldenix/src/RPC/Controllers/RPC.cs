@@ -34,7 +34,7 @@ namespace Eldenix.RPC
     public delegate void RpcFreeHourHandler();
     public delegate void RpcHostPathHandler(string _test);
     public delegate void RpcIpHandler(string _ip, string _country, string _city, bool _isVpn);
-    public delegate void RpcIpListHandler(List<Ip> _ips);
+    public delegate void RpcIpListHandler(List<Eldenix.connection.models.DynamicIp> _ips);
     public delegate void RpcIpSetHandler();
     public delegate void RpcLimitsHandler(string _seconds, string _hours);
     public delegate void RpcLinkAccountHandler();

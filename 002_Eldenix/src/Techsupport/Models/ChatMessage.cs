@@ -14,7 +14,7 @@ namespace Eldenix.Techsupport.Models {
         public ChatMessage(string _nick, string _textBase64) {
             type = ChatMessageTypes.SUPPORT_MESSAGE;
             this.nick = _nick;
-            this.text = Base64.decode(_textBase64);
+            this.text = Eldenix.utils.Base64.decode(_textBase64);
         }
 
         public ChatMessage(string _text, ChatMessageTypes _type = ChatMessageTypes.USER_MESSAGE) {
