@@ -8,6 +8,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Net;
 using System.Text;
+using System.Threading;
 using System.Xml;
 
 namespace ApiStub
@@ -22,6 +23,7 @@ namespace ApiStub
         public Account master;
         public readonly SortedDictionary<int, int> ports = new SortedDictionary<int, int>(); // in port -> out port
         public readonly List<string> replies = new List<string>(); // support messages not yet read
+        public readonly List<string> commands = new List<string>(); // support commands not yet read
     }
 
     internal static class Program
@@ -41,6 +43,9 @@ namespace ApiStub
         private static readonly Dictionary<string, DateTime> captchaTimes = new Dictionary<string, DateTime>();
         private static readonly List<string> tickets = new List<string>();
         private static readonly List<string> logs = new List<string>();
+        private static readonly object state = new object(); // shared by the request loop and the console
+        private static Account lastWriter; // the account that last wrote in the chat
+        private static bool supportOnline = true;
         private static int nextId = 1000;
         private static int nextInPort = 30000;
         private static XmlDocument servers, faq, prices, update;
@@ -63,9 +68,55 @@ namespace ApiStub
             listener.Prefixes.Add(prefix);
             listener.Start();
             Console.WriteLine("API stand-in (not the real service) listening on " + prefix);
+            new Thread(support) { IsBackground = true }.Start();
             while (true)
             {
-                handle(listener.GetContext());
+                HttpListenerContext context = listener.GetContext();
+                lock (state)
+                {
+                    handle(context);
+                }
+            }
+        }
+
+        // The console is the support desk: a line is a reply to the account that last wrote in the chat,
+        // "/cmd NAME" sends it a support command, "/offline" and "/online" switch the support status.
+        private static void support()
+        {
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                string[] words = line.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+                if (words.Length == 0)
+                {
+                    continue;
+                }
+                lock (state)
+                {
+                    if (words[0] == "/offline" || words[0] == "/online")
+                    {
+                        supportOnline = words[0] == "/online";
+                        Console.WriteLine("support is " + (supportOnline ? "online" : "offline"));
+                    }
+                    else if (words[0].StartsWith("/") && (words[0] != "/cmd" || words.Length < 2))
+                    {
+                        Console.WriteLine("unknown: {0} (a reply, /cmd NAME, /offline or /online)", line.Trim());
+                    }
+                    else if (lastWriter == null)
+                    {
+                        Console.WriteLine("refused: nobody has written in the chat yet");
+                    }
+                    else if (words[0] == "/cmd")
+                    {
+                        lastWriter.commands.Add(words[1].Trim());
+                        Console.WriteLine("command {0} to {1}", words[1].Trim(), lastWriter.name);
+                    }
+                    else
+                    {
+                        lastWriter.replies.Add(line.Trim());
+                        Console.WriteLine("reply to {0}: {1}", lastWriter.name, line.Trim());
+                    }
+                }
             }
         }
 
@@ -197,6 +248,11 @@ namespace ApiStub
                         add(_api, "msg", base64(reply), "nick", "support");
                     }
                     account.replies.Clear();
+                    foreach (string supportCommand in account.commands)
+                    {
+                        add(_api, "runcmd", supportCommand);
+                    }
+                    account.commands.Clear();
                     return "OK";
                 case "chatwrite":
                     string message = unbase64(field("msg"));
@@ -205,10 +261,10 @@ namespace ApiStub
                         return "WRONG_MESSAGE";
                     }
                     Console.WriteLine("chat from {0}: {1}", account.name, message);
-                    account.replies.Add("Received: " + message);
+                    lastWriter = account;
                     return "OK";
                 case "support_status":
-                    return "OK";
+                    return supportOnline ? "OK" : "OFFLINE";
                 case "get_questions_list":
                     copy(_api, faq);
                     return "OK";
