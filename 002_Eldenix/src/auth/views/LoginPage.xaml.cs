@@ -120,6 +120,7 @@ namespace Eldenix.auth.views
                 showError(errorId);
             }
 
+            textUsername.Text = Lang.current.username;
             textPassword.Text = Lang.current.password;
             textForgotPassword.Text = Lang.current.forgot_password;
 

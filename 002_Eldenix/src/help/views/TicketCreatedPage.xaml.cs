@@ -25,6 +25,7 @@ namespace Eldenix.help.views
         protected override void OnLocalized()
         {
             textMessage.Text = Lang.current.message_sent;
+            buttonBack.Content = Lang.current.back;
         }
     }
 }
