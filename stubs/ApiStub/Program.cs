@@ -86,7 +86,8 @@ namespace ApiStub
             string line;
             while ((line = Console.ReadLine()) != null)
             {
-                string[] words = line.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+                string text = line.Trim();
+                string[] words = text.Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
                 if (words.Length == 0)
                 {
                     continue;
@@ -100,7 +101,7 @@ namespace ApiStub
                     }
                     else if (words[0].StartsWith("/") && (words[0] != "/cmd" || words.Length < 2))
                     {
-                        Console.WriteLine("unknown: {0} (a reply, /cmd NAME, /offline or /online)", line.Trim());
+                        Console.WriteLine("unknown: {0} (a reply, /cmd NAME, /offline or /online)", text);
                     }
                     else if (lastWriter == null)
                     {
@@ -113,8 +114,8 @@ namespace ApiStub
                     }
                     else
                     {
-                        lastWriter.replies.Add(line.Trim());
-                        Console.WriteLine("reply to {0}: {1}", lastWriter.name, line.Trim());
+                        lastWriter.replies.Add(text);
+                        Console.WriteLine("reply to {0}: {1}", lastWriter.name, text);
                     }
                 }
             }
