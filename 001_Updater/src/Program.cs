@@ -66,6 +66,8 @@ namespace Updater {
                         }
                         if (!process.HasExited) {
                             process.Kill();
+                            // Kill only starts the ending; the files are free once the process has exited.
+                            process.WaitForExit();
                         }
                     } catch {
                         WriteLog("(Warning) Process problem");
