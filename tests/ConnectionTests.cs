@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using Eldenix.connection.models;
 using Eldenix.connection.openvpn;
 using Xunit;
@@ -31,6 +32,31 @@ namespace Tests {
                     managementInterface.destroy();
                 }
             } finally {
+                openvpn.Stop();
+            }
+        }
+
+        [Fact]
+        public void APortThatOpensLateIsConnectedAndALineSplitAcrossReadsIsAnswered() {
+            var managementInterface = new ManagementInterface();
+            Thread.Sleep(300);
+            var openvpn = new TcpListener(IPAddress.Loopback, ManagementInterface.PORT);
+            openvpn.Start();
+            try {
+                openvpn.Server.ReceiveTimeout = 10000;
+                using (TcpClient peer = openvpn.AcceptTcpClient()) {
+                    peer.ReceiveTimeout = 10000;
+                    var reader = new StreamReader(peer.GetStream());
+                    var writer = new StreamWriter(peer.GetStream()) { AutoFlush = true };
+
+                    writer.Write(">HO");
+                    Thread.Sleep(300);
+                    writer.Write("LD:Waiting for hold release:0\r\n");
+                    Assert.Equal("state on", reader.ReadLine());
+                    Assert.Equal("hold release", reader.ReadLine());
+                }
+            } finally {
+                managementInterface.destroy();
                 openvpn.Stop();
             }
         }
@@ -66,6 +92,11 @@ namespace Tests {
             Assert.Same(Country.AUTO, countries[0]);
             Assert.Equal(new[] { "DE", "NL" }, new[] { countries[1].code, countries[2].code });
             Assert.Same(locked, countries[3]);
+
+            var belgium = new Country("be");
+            var lockedOnes = new List<Country> { locked, belgium };
+            lockedOnes.Sort(Country.compareByName);
+            Assert.Equal(new[] { belgium, locked }, lockedOnes);
         }
     }
 }

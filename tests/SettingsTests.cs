@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Reflection;
@@ -105,13 +106,23 @@ namespace Tests {
         }
 
         [Fact]
-        public void AnUnknownCodeFallsBackToEnglishAndNoCodeToTheSavedOne() {
+        public void AnUnknownCodeFallsBackToEnglishAndNoCodeToTheSavedOneOrTheSystemOne() {
             Lang.load("xx");
             Assert.Equal("en", Lang.current.lang_code);
 
             Settings.lang = Lang.RU;
             Lang.load();
             Assert.Equal("ru", Lang.current.lang_code);
+
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("zh-CN");
+            try {
+                Settings.lang = null;
+                Lang.load();
+            } finally {
+                CultureInfo.CurrentCulture = culture;
+            }
+            Assert.Equal(Lang.CH, Lang.current.lang_code);
         }
 
         [Theory]

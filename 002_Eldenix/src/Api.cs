@@ -68,7 +68,7 @@ namespace Eldenix {
         /// </summary>
         public const int ERR_USERNAME_USED = 10;
 
-        public const int ERR_USERNAME_INCORRECT = 15;
+        public const int ERR_USERNAME_INCORRECT = 20;
 
         /// <summary>
         /// ERR_REG_CODE
@@ -847,9 +847,16 @@ namespace Eldenix {
                         }
                         dispatchError(ERR_CONNECTION_FAILED);
                         Log.e("Rpc.send", "Attempt is over. Cmd : " + _request.cmd + ", Attempt : " + _request.attemptNumber , e);
+                        return;
                     } finally {
                         if (io != null) {
                             io.Dispose();
+                        }
+                        if (st != null) {
+                            st.Close();
+                        }
+                        if (wr != null) {
+                            wr.Close();
                         }
                     }
                     break;

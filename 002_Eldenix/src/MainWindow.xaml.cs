@@ -113,6 +113,8 @@ namespace Eldenix
 		/// </summary>
 		private void tc_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
+			// Selections in lists and combo boxes inside the tabs bubble up to here too.
+			if (e.OriginalSource != tc) return;
 			switch (tc.SelectedIndex)
 			{
 				case INDEX_CONNECTION:
@@ -366,6 +368,7 @@ namespace Eldenix
 		{
 			//api
 			App.api.eDurations -= api_eDurations;
+			App.api.eHour -= api_eHour;
 			App.api.eIp -= api_eIp;
 			App.api.eLimits -= api_eLmits;
 			App.api.eNeedAuth -= api_eNeedAuth;
@@ -381,6 +384,7 @@ namespace Eldenix
 			App.connector.eCountryChanged -= updateServerArea;
 
 			App.chat.eState -= chat_eState;
+			App.chat.eMsg -= chat_eMsg;
 			App.eInternet -= App_eInternet;
 		}
 
@@ -1088,7 +1092,7 @@ namespace Eldenix
 					Microsoft.Win32.RegistryKey key =
 						Microsoft.Win32.Registry.CurrentUser.OpenSubKey(
 							"Software\\Microsoft\\Windows\\CurrentVersion\\Run", true);
-					key.DeleteValue("Eldenix");
+					key.DeleteValue("Eldenix", false);
 					key.Close();
 				}
 			}

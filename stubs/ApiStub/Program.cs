@@ -154,7 +154,7 @@ namespace ApiStub
             _context.Response.Close();
         }
 
-        // The five fixed fields come first, as they are; the command's own fields are percent-encoded.
+        // Every field is percent-encoded, the five fixed ones first, then the command's own.
         private static void parse(string _body)
         {
             fields = new Dictionary<string, string>();
@@ -165,7 +165,7 @@ namespace ApiStub
                 if (equals > 0)
                 {
                     string value = pairs[i].Substring(equals + 1);
-                    fields[pairs[i].Substring(0, equals)] = i < 5 ? value : Uri.UnescapeDataString(value);
+                    fields[pairs[i].Substring(0, equals)] = Uri.UnescapeDataString(value);
                 }
             }
         }

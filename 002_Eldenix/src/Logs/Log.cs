@@ -150,23 +150,26 @@ namespace Eldenix.Logs
         {
             var sb = new StringBuilder();
             
-            var ind = index % CACHE_SIZE;
+            lock (cache)
+            {
+                var ind = index % CACHE_SIZE;
 
-            if (index >= CACHE_SIZE)
-                for (int t = ind; t < CACHE_SIZE; t++)
+                if (index >= CACHE_SIZE)
+                    for (int t = ind; t < CACHE_SIZE; t++)
+                    {
+                        var li = cache[t];
+
+                        if (li.type == LogItemType.DEBUG || li.type == LogItemType.EXCEPTION)
+                            sb.AppendLine(li.ToString());
+                    }
+
+                for (int t = 0; t < ind; t++)
                 {
                     var li = cache[t];
 
                     if (li.type == LogItemType.DEBUG || li.type == LogItemType.EXCEPTION)
                         sb.AppendLine(li.ToString());
                 }
-
-            for (int t = 0; t < ind; t++)
-            {
-                var li = cache[t];
-
-                if (li.type == LogItemType.DEBUG || li.type == LogItemType.EXCEPTION)
-                    sb.AppendLine(li.ToString());
             }
 
             File.AppendAllText(Eldenix.utils.Paths.LOG_FILE, sb.ToString());

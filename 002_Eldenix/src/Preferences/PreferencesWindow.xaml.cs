@@ -163,7 +163,7 @@ namespace Eldenix.Preferences
                 else
                 {
                     Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", true);
-                    key.DeleteValue("Eldenix");
+                    key.DeleteValue("Eldenix", false);
                     key.Close();
                 }
             }

@@ -242,15 +242,17 @@ namespace Eldenix.Techsupport
                     CreateNoWindow = true
                 };
 
-                var proc = Process.Start(info);
-                var sIn = proc.StandardInput;
+                using (var proc = Process.Start(info))
+                {
+                    var sIn = proc.StandardInput;
 
-                sIn.WriteLine("chcp 65001 && " + _command + " && exit");
+                    sIn.WriteLine("chcp 65001 && " + _command + " && exit");
 
-                sIn.Flush();
-                sIn.Close();
+                    sIn.Flush();
+                    sIn.Close();
 
-                return proc.StandardOutput.ReadToEnd();
+                    return proc.StandardOutput.ReadToEnd();
+                }
             }
             catch (Exception e)
             {

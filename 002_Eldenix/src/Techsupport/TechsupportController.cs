@@ -297,11 +297,14 @@ namespace Eldenix.Techsupport
 		public static string GetOsName()
 		{
 			string result = string.Empty;
-			ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem");
-			foreach (ManagementObject managementObject in managementObjectSearcher.Get())
+			using (ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem"))
+			using (ManagementObjectCollection managementObjects = managementObjectSearcher.Get())
 			{
-				result = managementObject["Caption"].ToString();
-				break;
+				foreach (ManagementObject managementObject in managementObjects)
+				{
+					result = managementObject["Caption"].ToString();
+					break;
+				}
 			}
 			return result;
 		}

@@ -22,7 +22,7 @@ namespace Eldenix.Windows
         /// <summary>
         /// Opened by the forgot-password link through the shell's default handler.
         /// </summary>
-        private const string RECOVER_PASSWORD_URL = "http://www.vpnservice.example/index/recover/";
+        private const string RECOVER_PASSWORD_URL = "https://www.vpnservice.example/index/recover/";
 
         #region [ PROPERTIES ]
 
@@ -257,6 +257,15 @@ namespace Eldenix.Windows
                     // Clearing the confirmed name means tryToRegister will not send this name to
                     // rRegister.
                     this.checkedUsername = string.Empty;
+                    this.needToRegister = false;
+                    this.reg_prg_username.Visibility = Visibility.Collapsed;
+                    break;
+
+                case 100:
+                case 102:
+                    // A server error leaves the name unchecked, so the next check sends it again.
+                    this.checkingUsername = string.Empty;
+                    this.needToRegister = false;
                     this.reg_prg_username.Visibility = Visibility.Collapsed;
                     break;
 
@@ -282,16 +291,15 @@ namespace Eldenix.Windows
         private void api_eCheckUsername()
         {
             this.checkedUsername = this.checkingUsername;
+            this.reg_prg_username.Visibility = Visibility.Collapsed;
 
             if (this.needToRegister)
             {
                 this.needToRegister = false;
-                // needToRegister is reset before the call so that the resumed attempt cannot loop
-                // back into another check.
+                // needToRegister is reset before the call, and the spinner hidden, so that the
+                // resumed attempt can check a name that was changed meanwhile.
                 this.tryToRegister();
             }
-
-            this.reg_prg_username.Visibility = Visibility.Collapsed;
         }
 
         private void api_eAuthorize()
@@ -472,9 +480,10 @@ namespace Eldenix.Windows
                 return;
             }
 
-            // Rejects, with code 8, a name that is the one last sent for checking but is not
-            // confirmed free, without contacting the server.
-            if (username == this.checkingUsername && username != this.checkedUsername)
+            // Rejects, with code 8, a name that is the one last sent for checking and whose check
+            // has returned (the spinner is hidden) without confirming it free, without contacting
+            // the server.
+            if (username == this.checkingUsername && username != this.checkedUsername && this.reg_prg_username.Visibility != Visibility.Visible)
             {
                 this.showErr(8);
                 return;
@@ -486,7 +495,7 @@ namespace Eldenix.Windows
             {
                 this.grd_reg.IsEnabled = true;
                 grd_blocker.Visibility = Visibility.Visible;
-                txt_blocker.Text = Lang.current.registration;
+                txt_blocker.Text = Lang.current.registration_in_progress;
 
                 Eldenix.RPC.Rpc.rRegister(username, Base64.encode(pass), captcha, this.capthaSession);
                 return;
@@ -558,8 +567,9 @@ namespace Eldenix.Windows
         {
             string username = this.reg_txt_username.Text.Trim();
             // Repeated focus changes with the same text send no new request, and the progress
-            // spinner stays as it is.
-            if (this.checkingUsername == username)
+            // spinner stays as it is. Nor is one sent while a check is out: its reply names no
+            // user, so it must belong to checkingUsername.
+            if (this.checkingUsername == username || this.reg_prg_username.Visibility == Visibility.Visible)
             {
                 return;
             }

@@ -181,6 +181,14 @@ namespace Eldenix.Windows {
 				case 3:
 					text_err.Text = Lang.current.coupon_activation_denied;
 					break;
+
+				case 100:
+					text_err.Text = Lang.current.internal_server_error;
+					break;
+
+				default:
+					text_err.Text = "NOT SPECIFIED " + _code;
+					break;
 			}
 		}
 
@@ -226,7 +234,7 @@ namespace Eldenix.Windows {
 			txt_blocker.Text = Lang.current.coupon_validation;
 		}
 
-		public const int BAD_CODE = 100;
+		public const int BAD_CODE = 200;
 		private int lastErr = 0;
 		private List<Coupon> resultList;
 

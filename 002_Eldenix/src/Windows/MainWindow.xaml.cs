@@ -85,6 +85,7 @@ namespace Eldenix.Windows
 			InternetStateWatcher.InternetStateChanged -= InternetStateWatcher_InternetState;
 
 			TechsupportController.UnreadedCountChanged -= TechsupportController_UnreadedCountChanged;
+			msgBlink.Stop();
 		}
 
 		#region Menu
@@ -153,7 +154,7 @@ namespace Eldenix.Windows
 		void cmb_ip_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
 			Ip _ip = cmb_ip.SelectedItem as Ip;
-			if (_ip == null) return;
+			if (_ip == null || _ip.address == Connector.getIp) return;
 			Connector.setIp(_ip.address);
 			cmb_ip.IsEnabled = false;
 		}

@@ -49,6 +49,8 @@ namespace Eldenix.Windows {
 
 		private void txt_port_TextChanged(object sender, TextChangedEventArgs e) {
 			TextBox tb = sender as TextBox;
+			// An empty box is left alone, so OK with no port saves nothing.
+			if (tb.Text == string.Empty) return;
 			int n = 0; int.TryParse(tb.Text, out n);
 			// Clamps to the highest TCP port, so typing 70000 leaves 65535, while text that does
 			// not parse becomes 0.

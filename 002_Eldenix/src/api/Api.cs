@@ -117,8 +117,8 @@ namespace Eldenix.api
                                     authPassword = Settings.password;
                                 }
                             }
-                            post_data.Append("username=").Append(authUsername);
-                            post_data.Append("&password=").Append(Base64.encode(authPassword));
+                            post_data.Append("username=").Append(Uri.EscapeDataString(authUsername));
+                            post_data.Append("&password=").Append(Uri.EscapeDataString(Base64.encode(authPassword)));
                             post_data.Append("&command=").Append(this.command.name);
                             post_data.Append("&uid=").Append(this.api.deviceId);
                             post_data.Append("&lang=").Append(Settings.lang);
@@ -254,6 +254,10 @@ namespace Eldenix.api
             sendingTimer.Interval = TimeSpan.FromMilliseconds(60000);
             sendingTimer.Tick += delegate
             {
+                if (!NetworkState.IsNetworkAvailable)
+                {
+                    return;
+                }
                 lock (requestQueue)
                 {
                     foreach (Request request in requestQueue)
@@ -1064,7 +1068,7 @@ namespace Eldenix.api
 
         public void rCheckForUpdates()
         {
-            request(ApiConstants.CHECK_FOR_UPDATES, "platform", "andr");
+            request(ApiConstants.CHECK_FOR_UPDATES, "platform", "win");
         }
 
         private void pCheckForUpdates(XmlDocument _document, string _status)

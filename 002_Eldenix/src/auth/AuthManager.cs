@@ -109,7 +109,7 @@ namespace Eldenix.auth {
         
         private string getReferalCode() {
             try {
-                using (RegistryKey eldenix = Registry.LocalMachine.OpenSubKey("Software\\Eldenix", true)) {
+                using (RegistryKey eldenix = Registry.LocalMachine.OpenSubKey("Software\\Eldenix")) {
                     return eldenix.GetValue("Partner").ToString();
                 }
             } catch (Exception) {

@@ -546,7 +546,9 @@ namespace Eldenix.connection {
         }
 
         public void onSetDynamicIp() {
-            ipDetails.ip = settingDynamicIp;
+            if (ipDetails != null) {
+                ipDetails.ip = settingDynamicIp;
+            }
             if (IpUpdated != null) {
                 IpUpdated();
             }

@@ -91,7 +91,7 @@ namespace Eldenix.connection
                 IPv4InterfaceStatistics statistic = networkInterface.GetIPv4Statistics();
 
                 receiveRate = statistic.BytesReceived - startingOffsetForReceivedBytes - this.bytesReceived;
-                if (receiveRateStatistic.Count > STATISTIC_CAPACITY)
+                if (receiveRateStatistic.Count >= STATISTIC_CAPACITY)
                 {
                     receiveRateStatistic.RemoveFirst();
                 }
@@ -100,7 +100,7 @@ namespace Eldenix.connection
                 this.bytesReceived = statistic.BytesReceived - startingOffsetForReceivedBytes;
 
                 sendRate = statistic.BytesSent - startingOffsetForSentBytes - this.bytesSent;
-                if (sendRateStatistic.Count > STATISTIC_CAPACITY)
+                if (sendRateStatistic.Count >= STATISTIC_CAPACITY)
                 {
                     sendRateStatistic.RemoveFirst();
                 }

@@ -492,10 +492,10 @@ namespace Eldenix.Connection {
             if(c1 == c2) {
                 return 0;
             }
-            if(c1.type == CountryTypes.AUTO || c2.type == CountryTypes.UNAVAILABLE) {
+            if(c1.type == CountryTypes.AUTO || c2.type == CountryTypes.UNAVAILABLE && c1.type != CountryTypes.UNAVAILABLE) {
                 return -1;
             }
-            if(c1.type == CountryTypes.UNAVAILABLE || c2.type == CountryTypes.AUTO) {
+            if(c1.type == CountryTypes.UNAVAILABLE && c2.type != CountryTypes.UNAVAILABLE || c2.type == CountryTypes.AUTO) {
                 return 1;
             }
             return c1.priority - c2.priority;
@@ -505,10 +505,10 @@ namespace Eldenix.Connection {
             if(c1 == c2) {
                 return 0;
             }
-            if(c1.type == CountryTypes.AUTO || c2.type == CountryTypes.UNAVAILABLE) {
+            if(c1.type == CountryTypes.AUTO || c2.type == CountryTypes.UNAVAILABLE && c1.type != CountryTypes.UNAVAILABLE) {
                 return -1;
             }
-            if(c1.type == CountryTypes.UNAVAILABLE || c2.type == CountryTypes.AUTO) {
+            if(c1.type == CountryTypes.UNAVAILABLE && c2.type != CountryTypes.UNAVAILABLE || c2.type == CountryTypes.AUTO) {
                 return 1;
             }
             return string.Compare(Country.decode(c1.code), Country.decode(c2.code));

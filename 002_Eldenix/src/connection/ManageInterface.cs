@@ -1,6 +1,7 @@
 /*
  * Drives the tunnel process through its TCP management port on localhost. Construction starts a
- * thread that connects, starts a reader and a writer thread, and queues the startup commands.
+ * thread that connects, retrying until the port listens, starts a reader and a writer thread, and
+ * queues the startup commands.
  * Commands pass through a locked list that the writer drains. The reader turns state notification
  * lines into OpenvpnStateChanged events. destroy clears the shared flag and closes the socket to
  * end both loops.
@@ -33,16 +34,27 @@ namespace Eldenix.Connection {
         /// Connecting runs on its own thread, so creating the object doesn't wait for the socket.
         /// </summary>
         public ManageInterface() {
+            socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            cmdList = new List<string>();
+            isThreadsAlive = true;
             new Thread(new ThreadStart(init)) { Name = "ManagementInterfaceInitializer" }.Start();
         }
 
         private void init() {
             Console.WriteLine("ManageInterface: initializing started");
-            socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            cmdList = new List<string>();
-            isThreadsAlive = true;
             try {
-                socket.Connect(HOST, PORT);
+                // The tunnel process opens its management port a moment after it starts: a refused
+                // attempt is made again until it connects or destroy closes the socket.
+                while (true) {
+                    try {
+                        socket.Connect(HOST, PORT);
+                        break;
+                    }
+                    catch (SocketException) {
+                        if (!isThreadsAlive) throw;
+                        Thread.Sleep(100);
+                    }
+                }
                 Console.WriteLine("ManageInterface: socket connected to {0}", socket.RemoteEndPoint.ToString());
                 new Thread(new ThreadStart(read)) { Name = "SocketReader" }.Start();
                 new Thread(new ThreadStart(write)) { Name = "SocketWriter" }.Start();
@@ -62,14 +74,16 @@ namespace Eldenix.Connection {
             try {
                 // Clearing the flag stops both loops after their current pass; closing the socket
                 // makes a blocked Receive throw, which the reader catches. Any failure here is
-                // only logged.
+                // only logged, and the socket is closed all the same.
                 isThreadsAlive = false;
                 socket.Shutdown(SocketShutdown.Both);
-                socket.Close();
-                Console.WriteLine("ManageInterface: socket released");
             }
             catch (Exception e) {
                 Console.WriteLine("ManageInterface.destroy: exception {0}", e.ToString());
+            }
+            finally {
+                socket.Close();
+                Console.WriteLine("ManageInterface: socket released");
             }
         }
 
@@ -77,13 +91,19 @@ namespace Eldenix.Connection {
             Console.WriteLine("SocketReader: thread started");
             try {
                 byte[] bytes = new byte[1024];
+                string rest = string.Empty;
                 while (isThreadsAlive) {
                     // Each Receive returns at most 1024 bytes, which are decoded and split on
-                    // newlines, and each piece is parsed on its own.
+                    // newlines; the piece after the last newline waits for the next read, and
+                    // each whole line is parsed on its own. 0 bytes means the peer closed.
                     int i = socket.Receive(bytes);
-                    string message = System.Text.Encoding.UTF8.GetString(bytes, 0, i);
+                    if (i == 0) {
+                        break;
+                    }
+                    string message = rest + System.Text.Encoding.UTF8.GetString(bytes, 0, i);
                     Console.WriteLine("Socket received {0}", message);
-                    string[] strings = message.Split('\n');
+                    rest = message.Substring(message.LastIndexOf('\n') + 1);
+                    string[] strings = message.Substring(0, message.Length - rest.Length).Split('\n');
                     foreach (string st in strings) {
                         parse(st);
                     }

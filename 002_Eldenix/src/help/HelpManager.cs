@@ -121,11 +121,14 @@ namespace Eldenix.help
             string result = string.Empty;
             // Reads the OS caption through WMI and returns the value from the first row, or an
             // empty string if the query returns no rows.
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem");
-            foreach (ManagementObject os in searcher.Get())
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem"))
+            using (ManagementObjectCollection objects = searcher.Get())
             {
-                result = os["Caption"].ToString();
-                break;
+                foreach (ManagementObject os in objects)
+                {
+                    result = os["Caption"].ToString();
+                    break;
+                }
             }
             return result;
         }

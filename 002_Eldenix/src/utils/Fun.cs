@@ -130,8 +130,9 @@ namespace Eldenix.Utils
 				sri = Application.GetResourceStream(new Uri(_path, UriKind.RelativeOrAbsolute));
 				bi = new BitmapImage();
 				bi.BeginInit();
-				// StreamSource is read before the stream is closed in finally.
+				// OnLoad makes EndInit read StreamSource whole before the stream is closed in finally.
 				bi.StreamSource = sri.Stream;
+				bi.CacheOption = BitmapCacheOption.OnLoad;
 				bi.EndInit();
 			} catch (Exception ex) {
 				Log.e("Functions.loadResImg", "Exception", ex);

@@ -239,6 +239,7 @@ namespace Eldenix.Utils
         public string message = "Message";
         public string sending = "Sending…";
         public string message_sent = "Message successfully sent";
+        public string failed_to_send_ticket = "Failed to send ticket";
         public string close = "Close";
 
         Lang() { }
@@ -261,7 +262,7 @@ namespace Eldenix.Utils
             switch (_languageCode)
             {
                 case AR: lang = Resources.lang_ar;break;
-                case CH: lang = Resources.lang_ch; break;
+                case CH: case "zh": lang = Resources.lang_ch; break;
                 case DE: lang = Resources.lang_de; break;
                 case ES: lang = Resources.lang_es; break;
                 case FR: lang = Resources.lang_fr; break;

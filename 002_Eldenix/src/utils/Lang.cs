@@ -518,6 +518,7 @@ namespace Eldenix.utils
 						break;
 					}
 					case "ch":
+					case "zh":
 					{
 						lang = Resources.lang_ch;
 						break;

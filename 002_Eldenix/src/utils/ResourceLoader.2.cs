@@ -25,6 +25,7 @@ namespace Eldenix.Utils
                 img = new BitmapImage();
                 img.BeginInit();
                 img.StreamSource = sri.Stream;
+                img.CacheOption = BitmapCacheOption.OnLoad;
                 img.EndInit();
             }
             catch

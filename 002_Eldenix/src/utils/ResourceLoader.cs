@@ -43,6 +43,7 @@ namespace Eldenix.utils
 					BitmapImage bitmapImage1 = new BitmapImage();
 					bitmapImage1.BeginInit();
 					bitmapImage1.StreamSource = stream;
+					bitmapImage1.CacheOption = BitmapCacheOption.OnLoad;
 					bitmapImage1.EndInit();
 					bitmapImage = bitmapImage1;
 				}

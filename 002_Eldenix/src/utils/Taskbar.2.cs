@@ -9,7 +9,7 @@ using System.Drawing;
 namespace Eldenix.Utils {
   /// <summary>
   /// Tray icon and context menu. The constructor subscribes to App.eLang, Connector.eState and
-  /// App.connector.eMayConnect, and Dispose only unsubscribes from App.eLang.
+  /// App.connector.eMayConnect, and Dispose unsubscribes from them and stops the blink timers.
   /// </summary>
   public sealed class Taskbar : System.IDisposable {
     private const int BLINK_INTERVAL = 100;
@@ -207,6 +207,10 @@ namespace Eldenix.Utils {
 
     public void Dispose() {
       App.eLang -= ApplyLang;
+      Eldenix.Connection.Connector.eState -= connector_eState;
+      App.connector.eMayConnect -= connector_eMayConnect;
+      timer.Stop();
+      timerInit.Stop();
 
       icon.Dispose();
     }

@@ -95,7 +95,7 @@ namespace Eldenix.utils
 
 		private static PostfixTypes getPostfix( Int32 _count )
 		{
-			if ( _count > 4 && _count < 20 )
+			if ( _count % 100 > 4 && _count % 100 < 20 )
 				return PostfixTypes.PLURAL;
 			_count %= 10;
 			if ( _count == 1 )

@@ -51,15 +51,15 @@ namespace Eldenix.Utils
 		}
 
 		/// <summary>
-		/// Plural class by count: 0 for 1, 21, 31; 1 for 2-4, 22-24; 2 for 0, 5-20, 25. Counts from
-		/// 5 to 19 always give 2; 11 gives 2, not 0.
+		/// Plural class by count: 0 for 1, 21, 31; 1 for 2-4, 22-24; 2 for 0, 5-20, 25. Counts ending
+		/// in 5 to 19 always give 2; 11 and 111 give 2, not 0.
 		/// </summary>
 		public static Byte getPostfix(Int32 _count)
 		{
-			if (_count > 4 && _count < 20)
+			if (_count % 100 > 4 && _count % 100 < 20)
 				return 2;
 
-			// Only the last digit decides from here on, so 101 gives 0 and 112 gives 1.
+			// Only the last digit decides from here on, so 101 gives 0 and 122 gives 1.
 			_count %= 10;
 			if (_count == 1)
 				return 0;

@@ -11,7 +11,7 @@ namespace Eldenix.utils {
         public const string MAINPAGE = @"https://www.vpnclient.example";
         public const string GET_FREE_HOURS_TUTORIAL = @"https://www.vpnclient.example/index/get-free-hours/";
         public const string HELP = @"https://www.vpnclient.example/docs/how-to-use/";
-        public const string RECOVER_PASSWORD = @"http://www.vpnclient.example/index/recover/";
+        public const string RECOVER_PASSWORD = @"https://www.vpnclient.example/index/recover/";
         public const string PAYMENTS = @"https://pay.vpnclient.example";
 
         /// <summary>

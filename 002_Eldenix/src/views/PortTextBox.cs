@@ -59,6 +59,7 @@ namespace Eldenix.views
 
         protected override void OnTextChanged(System.Windows.Controls.TextChangedEventArgs e)
         {
+            base.OnTextChanged(e);
             // An empty box is left alone so the user can clear it before typing a new port.
             if (Text != String.Empty)
             {

@@ -1,6 +1,6 @@
 /*
- * Holds a currency code, name and rate. The rate is parsed with the current culture; on failure it
- * is retried with dots turned into commas, and it stays 0 if that also fails.
+ * Holds a currency code, name and rate. The rate is parsed with the current culture, without group
+ * separators; on failure it is retried with dots turned into commas, and it stays 0 if that also fails.
  */
 namespace Eldenix.RPC.Models {
     public class Currency {
@@ -13,7 +13,7 @@ namespace Eldenix.RPC.Models {
             code = _code;
             name = _name;
             try {
-                rate = double.Parse(_rate);
+                rate = double.Parse(_rate, System.Globalization.NumberStyles.Float);
             } catch {
                 double.TryParse(_rate.Replace('.', ','), out rate);
             }

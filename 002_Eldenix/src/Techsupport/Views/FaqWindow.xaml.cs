@@ -39,7 +39,7 @@ namespace Eldenix.Techsupport.Views
         private void Rpc_eSendTicket(bool _success)
         {
             this.lpb_block.Visibility = Visibility.Hidden;
-            this.txt_blocker.Text = Lang.current.message_sent;
+            this.txt_blocker.Text = _success ? Lang.current.message_sent : Lang.current.failed_to_send_ticket;
         }
 
         private void btn_techsupport_Click(object sender, RoutedEventArgs e)

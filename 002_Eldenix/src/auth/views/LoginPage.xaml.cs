@@ -99,7 +99,7 @@ namespace Eldenix.auth.views
 
         private void textForgotPassword_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            Urls.openUrlIgnoringErrors("http://www.vpn-service.example/index/recover/");
+            Urls.openUrlIgnoringErrors("https://www.vpn-service.example/index/recover/");
         }
 
         private void buttonRegister_Click(object sender, RoutedEventArgs e)

@@ -56,7 +56,9 @@ namespace Eldenix.connection.models {
 
         public Country(string _code, string _priority, List<Server> _servers, bool _isP2pAllowed) {
             code = _code.ToUpperInvariant();
-            Int32.TryParse(_priority, out priority);
+            if (!Int32.TryParse(_priority, out priority)) {
+                priority = Int32.MaxValue;
+            }
             type = CountryTypes.AVAILABLE;
             servers = _servers;
             servers.Sort(Server.compareByPriority);
@@ -84,10 +86,10 @@ namespace Eldenix.connection.models {
             if(c1 == c2) {
                 return 0;
             }
-            if (c1.type == CountryTypes.AUTO || c2.type == CountryTypes.UNAVAILABLE) {
+            if (c1.type == CountryTypes.AUTO || c2.type == CountryTypes.UNAVAILABLE && c1.type != CountryTypes.UNAVAILABLE) {
                 return -1;
             }
-            if (c1.type == CountryTypes.UNAVAILABLE || c2.type == CountryTypes.AUTO) {
+            if (c1.type == CountryTypes.UNAVAILABLE && c2.type != CountryTypes.UNAVAILABLE || c2.type == CountryTypes.AUTO) {
                 return 1;
             }
             return c1.priority - c2.priority;
@@ -97,10 +99,10 @@ namespace Eldenix.connection.models {
             if (c1 == c2) {
                 return 0;
             }
-            if (c1.type == CountryTypes.AUTO || c2.type == CountryTypes.UNAVAILABLE) {
+            if (c1.type == CountryTypes.AUTO || c2.type == CountryTypes.UNAVAILABLE && c1.type != CountryTypes.UNAVAILABLE) {
                 return -1;
             }
-            if (c1.type == CountryTypes.UNAVAILABLE || c2.type == CountryTypes.AUTO) {
+            if (c1.type == CountryTypes.UNAVAILABLE && c2.type != CountryTypes.UNAVAILABLE || c2.type == CountryTypes.AUTO) {
                 return 1;
             }
             return String.Compare(c1.getName, c2.getName);

@@ -27,7 +27,9 @@ namespace Eldenix.connection.models
             ip = _ip;
             port = _port;
 
-            int.TryParse(_priority, out priority);
+            if (!int.TryParse(_priority, out priority)) {
+                priority = int.MaxValue;
+            }
             int.TryParse(_load, out load);
 
             if (load > 100) {

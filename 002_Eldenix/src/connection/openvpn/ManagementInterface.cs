@@ -26,6 +26,9 @@ namespace Eldenix.connection.openvpn
 
         public ManagementInterface()
         {
+            socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            commandSendingQueue = new List<string>();
+
             new Thread(initialize)
             {
                 Name = "ManagementInterfaceInitializer"
@@ -34,12 +37,23 @@ namespace Eldenix.connection.openvpn
 
         private void initialize()
         {
-            socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            commandSendingQueue = new List<string>();
-
             try
             {
-                socket.Connect(HOST, PORT);
+                // openvpn opens its management port a moment after it starts: a refused attempt is
+                // made again until it connects or destroy closes the socket.
+                while (true)
+                {
+                    try
+                    {
+                        socket.Connect(HOST, PORT);
+                        break;
+                    }
+                    catch (SocketException)
+                    {
+                        if (hasDestroyed) throw;
+                        Thread.Sleep(COMMAND_SEND_DELAY);
+                    }
+                }
                 new Thread(read)
                 {
                     Name = "SocketReader"
@@ -62,11 +76,14 @@ namespace Eldenix.connection.openvpn
                 hasDestroyed = true;
                 
                 socket.Shutdown(SocketShutdown.Both);
-                socket.Close();
             }
             catch (Exception exception)
             {
                 Log.logError("ManagementInterface.destroy", "exception", exception);
+            }
+            finally
+            {
+                socket.Close();
             }
         }
 
@@ -75,6 +92,7 @@ namespace Eldenix.connection.openvpn
             try
             {
                 byte[] buffer = new byte[1024];
+                string rest = string.Empty;
 
                 while (!hasDestroyed)
                 {
@@ -84,12 +102,22 @@ namespace Eldenix.connection.openvpn
                         break;
                     }
 
-                    string answer = Encoding.UTF8.GetString(buffer, 0, length);
-                    string[] lines = answer.Split('\n');
+                    // A line can arrive in pieces: only whole lines are processed, and the piece
+                    // after the last newline waits for the next read.
+                    string answer = rest + Encoding.UTF8.GetString(buffer, 0, length);
+                    rest = answer.Substring(answer.LastIndexOf('\n') + 1);
+                    string[] lines = answer.Substring(0, answer.Length - rest.Length).Split('\n');
 
                     foreach (string line in lines)
                     {
-                        processLine(line);
+                        try
+                        {
+                            processLine(line);
+                        }
+                        catch (Exception exception)
+                        {
+                            Log.logError("ManagementInterface.read", "Line processing exception", exception);
+                        }
                     }
                 }
             }

@@ -305,6 +305,7 @@ namespace Eldenix.connection.openvpn
             if (tapInstallTryesCount++ >= 2)
             {
                 App.getTaskbar.showNotify(NotifyType.ERROR, "Failed to install TAP adapter. Please contact to our support", null, true);
+                return;
             }
             App.getTaskbar.showNotify(NotifyType.WARNING, "TAP adapter not found. Trying to install new one", null, true);
             TapManager.install(new BoolHandler(this.tapInstallingFinished));

@@ -43,7 +43,7 @@ namespace Eldenix.connection.views
             Width  = e.NewSize.Width;
             Height = e.NewSize.Height;
 
-            int maxVisible = (int)Width - LEFT_MARGIN - RIGHT_MARGIN;
+            int maxVisible = System.Math.Max((int)Width - LEFT_MARGIN - RIGHT_MARGIN, 0);
 
             if (values.Count > maxVisible)
             {
@@ -167,7 +167,8 @@ namespace Eldenix.connection.views
             values.AddLast(_value);
 
             int maxVisible = (int)Width - LEFT_MARGIN - RIGHT_MARGIN;
-            if (values.Count >= maxVisible)
+            // Before the first layout the width is 0, and the values wait for the resize to trim them.
+            if (maxVisible > 0 && values.Count >= maxVisible)
             {
                 values.RemoveFirst();
             }

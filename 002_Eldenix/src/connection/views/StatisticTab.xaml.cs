@@ -41,6 +41,12 @@ namespace Eldenix.connection.views
 
         public void ConnectionManager_ConnectionStateChanged()
         {
+            // A new connection starts a new rate history.
+            if (App.getConnectionManager.getConnectionState == ConnectionState.CONNECTED)
+            {
+                diagramReceive.clear();
+                diagramSend.clear();
+            }
             updateConnectionState();
         }
 
@@ -73,11 +79,6 @@ namespace Eldenix.connection.views
                     txtProto.Text = settings.Settings.protocol.ToString();
                     txtAntidpi.Text = (settings.Settings.useAntiDPI ? Lang.current.yes : Lang.current.no);
                     txtServerIp.Text = App.getConnectionManager.getConnectingServer.ip;
-
-                    break;
-                case ConnectionState.CONNECTED:
-                    diagramReceive.clear();
-                    diagramSend.clear();
 
                     break;
             }

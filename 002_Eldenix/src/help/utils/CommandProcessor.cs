@@ -122,13 +122,15 @@ namespace Eldenix.help.utils
 					UseShellExecute = false,
 					CreateNoWindow = true
 				};
-				Process process = Process.Start(processStartInfo);
-				using (StreamWriter standardInput = process.StandardInput)
+				using (Process process = Process.Start(processStartInfo))
 				{
-					standardInput.WriteLine(string.Concat("chcp 65001 && ", _command, " && exit"));
-					standardInput.Flush();
+					using (StreamWriter standardInput = process.StandardInput)
+					{
+						standardInput.WriteLine(string.Concat("chcp 65001 && ", _command, " && exit"));
+						standardInput.Flush();
+					}
+					str = process.StandardOutput.ReadToEnd();
 				}
-				str = process.StandardOutput.ReadToEnd();
 			}
 			catch (Exception exception)
 			{

@@ -73,7 +73,7 @@ namespace Eldenix.log.models
                     return String.Format("ERROR,{0}", Text);
 
                 default:
-                    return base.ToString();
+                    return Text;
             }
         }
     }

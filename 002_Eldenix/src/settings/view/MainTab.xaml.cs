@@ -52,7 +52,7 @@ namespace Eldenix.settings.view
                 else
                 {
                     RegistryKey key = Registry.CurrentUser.OpenSubKey(AUTORUN_KEY, true);
-                    key.DeleteValue(AUTORUN_VALUE);
+                    key.DeleteValue(AUTORUN_VALUE, false);
                     key.Close();
                 }
             }
