@@ -24,7 +24,7 @@ namespace Updater {
             if (args == null) {
                 WriteLog("(Err) Arguments is null");
             } else {
-                List<string> arguments = args.ToList<string>();
+                List<string> arguments = args.ToList();
 
                 int pidPos = arguments.IndexOf(PID);
                 int pathSrcPos = arguments.IndexOf(PATH_SRC);
