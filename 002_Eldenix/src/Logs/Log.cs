@@ -12,29 +12,8 @@ namespace Eldenix.Logs
         /// <summary>
         /// Событие изменения кеша
         /// </summary>
-        public static event LogMessageHandler NewMessage
-        {
-            add
-            {
-                LogMessageHandler cb_old, cb_new;
-                do
-                {
-                    cb_old = cb;
-                    cb_new = (LogMessageHandler)Delegate.Combine(cb_old, value);
-                }
-                while (System.Threading.Interlocked.CompareExchange(ref cb, cb_new, cb_old) != cb_old);
-            }
-            remove
-            {
-                LogMessageHandler cb_old, cb_new;
-                do
-                {
-                    cb_old = cb;
-                    cb_new = (LogMessageHandler)Delegate.Remove(cb_old, value);
-                }
-                while (System.Threading.Interlocked.CompareExchange(ref cb, cb_new, cb_old) != cb_old);
-            }
-        }
+        public static event LogMessageHandler NewMessage;
+
         public static List<LogItem> getCache()
         {
             List<LogItem> res = new List<LogItem>();
@@ -140,7 +119,7 @@ namespace Eldenix.Logs
             }
 
             // сообщаем о новом сообщении
-            Invoker.Invoke(cb, li);
+            Invoker.Invoke(NewMessage, li);
         }
 
         /// <summary>
@@ -264,7 +243,5 @@ namespace Eldenix.Logs
         static int index;
 
         static LogWindow logWin;
-
-        static LogMessageHandler cb;
     }
 }

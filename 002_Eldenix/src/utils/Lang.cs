@@ -5,7 +5,6 @@ using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Text;
-using System.Threading;
 using System.Xml.Serialization;
 
 namespace Eldenix.utils
@@ -460,35 +459,7 @@ namespace Eldenix.utils
 
 		public string p2p_not_allowed_for_this_country = "P2P protocols (BitTorrent, eDonkey and other) is not allowed for this country, because of government restrictions. If you try to use P2P with VPN your connection may be closed during P2P download process";
 
-		private static LanguageChangedHandler ChangedEvent;
-
-		public static event LanguageChangedHandler LanguageChanged
-		{
-			add
-			{
-				LanguageChangedHandler languageChangedHandler;
-				LanguageChangedHandler languageChangedHandler1 = Lang.ChangedEvent;
-				do
-				{
-					languageChangedHandler = languageChangedHandler1;
-					LanguageChangedHandler languageChangedHandler2 = (LanguageChangedHandler)Delegate.Combine(languageChangedHandler, value);
-					languageChangedHandler1 = Interlocked.CompareExchange<LanguageChangedHandler>(ref Lang.ChangedEvent, languageChangedHandler2, languageChangedHandler);
-				}
-				while ((object)languageChangedHandler1 != (object)languageChangedHandler);
-			}
-			remove
-			{
-				LanguageChangedHandler languageChangedHandler;
-				LanguageChangedHandler languageChangedHandler1 = Lang.ChangedEvent;
-				do
-				{
-					languageChangedHandler = languageChangedHandler1;
-					LanguageChangedHandler languageChangedHandler2 = (LanguageChangedHandler)Delegate.Remove(languageChangedHandler, value);
-					languageChangedHandler1 = Interlocked.CompareExchange<LanguageChangedHandler>(ref Lang.ChangedEvent, languageChangedHandler2, languageChangedHandler);
-				}
-				while ((object)languageChangedHandler1 != (object)languageChangedHandler);
-			}
-		}
+		public static event LanguageChangedHandler LanguageChanged;
 
 		static Lang()
 		{
@@ -506,69 +477,67 @@ namespace Eldenix.utils
 			{
 				_languageCode = (!string.IsNullOrEmpty(Settings.lang) ? Settings.lang : CultureInfo.CurrentCulture.TwoLetterISOLanguageName);
 			}
-			string str = _languageCode;
-			string str1 = str;
-			if (str != null)
+			if (_languageCode != null)
 			{
-				switch (str1)
+				switch (_languageCode)
 				{
-					case "ar":
+					case AR:
 					{
 						lang = Resources.lang_ar;
 						break;
 					}
-					case "ch":
+					case CH:
 					case "zh":
 					{
 						lang = Resources.lang_ch;
 						break;
 					}
-					case "de":
+					case DE:
 					{
 						lang = Resources.lang_de;
 						break;
 					}
-					case "es":
+					case ES:
 					{
 						lang = Resources.lang_es;
 						break;
 					}
-					case "fr":
+					case FR:
 					{
 						lang = Resources.lang_fr;
 						break;
 					}
-					case "hi":
+					case HI:
 					{
 						lang = Resources.lang_hi;
 						break;
 					}
-					case "it":
+					case IT:
 					{
 						lang = Resources.lang_it;
 						break;
 					}
-					case "ja":
+					case JA:
 					{
 						lang = Resources.lang_ja;
 						break;
 					}
-					case "ko":
+					case KO:
 					{
 						lang = Resources.lang_ko;
 						break;
 					}
-					case "pt":
+					case PT:
 					{
 						lang = Resources.lang_pt;
 						break;
 					}
-					case "ru":
+					case RU:
 					{
 						lang = Resources.lang_ru;
 						break;
 					}
-					case "tr":
+					case TR:
 					{
 						lang = Resources.lang_tr;
 						break;
@@ -584,36 +553,25 @@ namespace Eldenix.utils
 			{
 				lang = Resources.lang_en;
 			}
-			StringReader stringReader = null;
-			XmlSerializer xmlSerializer = null;
-			try
+			using (StringReader stringReader = new StringReader(lang))
 			{
-				stringReader = new StringReader(lang);
-				xmlSerializer = new XmlSerializer(typeof(Lang));
+				XmlSerializer xmlSerializer = new XmlSerializer(typeof(Lang));
 				Lang.current = (Lang)xmlSerializer.Deserialize(stringReader);
 				Settings.lang = Lang.current.lang_code;
-				if (Lang.ChangedEvent != null)
+				if (Lang.LanguageChanged != null)
 				{
-					Lang.ChangedEvent();
-				}
-			}
-			finally
-			{
-				if (stringReader != null)
-				{
-					stringReader.Dispose();
+					Lang.LanguageChanged();
 				}
 			}
 		}
 
 		private static string save()
 		{
-			Type type = typeof(Lang);
 			StringBuilder stringBuilder = new StringBuilder();
 			stringBuilder.AppendLine("<?xml version=\"1.0\" encoding=\"utf-8\" ?>");
 			stringBuilder.AppendLine("<lang code=\"\">");
-			FieldInfo[] fields = type.GetFields();
-			for (int i = 0; i < (int)fields.Length; i++)
+			FieldInfo[] fields = typeof(Lang).GetFields();
+			for (int i = 0; i < fields.Length; i++)
 			{
 				FieldInfo fieldInfo = fields[i];
 				stringBuilder.AppendLine(string.Format("<{0}>{1}</{0}>", fieldInfo.Name, fieldInfo.GetValue(Lang.current)));

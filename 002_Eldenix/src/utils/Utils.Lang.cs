@@ -12,31 +12,7 @@ namespace Eldenix.Utils
     [XmlRoot("lang")]
     public sealed class Lang
     {
-        public static event LanguageChangedHandler LanguageChanged
-        {
-            add
-            {
-                LanguageChangedHandler cbOld;
-                LanguageChangedHandler cbNew;
-                do
-                {
-                    cbOld = cb;
-                    cbNew = (LanguageChangedHandler)Delegate.Combine(cbOld, value);
-                }
-                while (System.Threading.Interlocked.CompareExchange(ref cb, cbNew, cbOld) != cbOld);
-            }
-            remove
-            {
-                LanguageChangedHandler cbOld;
-                LanguageChangedHandler cbNew;
-                do
-                {
-                    cbOld = cb;
-                    cbNew = (LanguageChangedHandler)Delegate.Remove(cbOld, value);
-                }
-                while (System.Threading.Interlocked.CompareExchange(ref cb, cbNew, cbOld) != cbOld);
-            }
-        }
+        public static event LanguageChangedHandler LanguageChanged;
 
         public const string DE = "de";
         public const string EN = "en";
@@ -53,8 +29,6 @@ namespace Eldenix.Utils
         public const string HI = "hi";
 
         public static Lang current;
-
-        static LanguageChangedHandler cb;
 
         [XmlAttribute("code")]
         public string lang_code = string.Empty;
@@ -285,8 +259,8 @@ namespace Eldenix.Utils
                 Pref.lang = current.lang_code;
 
                 // сообщаем о смене языка
-                if (cb != null)
-                    cb();
+                if (LanguageChanged != null)
+                    LanguageChanged();
             }
             finally
             {
