@@ -37,7 +37,7 @@ namespace Eldenix.Connection {
             socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             cmdList = new List<string>();
             isThreadsAlive = true;
-            new Thread(new ThreadStart(init)) { Name = "ManagementInterfaceInitializer" }.Start();
+            new Thread(init) { Name = "ManagementInterfaceInitializer" }.Start();
         }
 
         private void init() {
@@ -56,8 +56,8 @@ namespace Eldenix.Connection {
                     }
                 }
                 Console.WriteLine("ManageInterface: socket connected to {0}", socket.RemoteEndPoint.ToString());
-                new Thread(new ThreadStart(read)) { Name = "SocketReader" }.Start();
-                new Thread(new ThreadStart(write)) { Name = "SocketWriter" }.Start();
+                new Thread(read) { Name = "SocketReader" }.Start();
+                new Thread(write) { Name = "SocketWriter" }.Start();
             }
             catch (Exception e) {
                 Console.WriteLine("ManageInterface: exception {0}", e.ToString());
@@ -100,7 +100,7 @@ namespace Eldenix.Connection {
                     if (i == 0) {
                         break;
                     }
-                    string message = rest + System.Text.Encoding.UTF8.GetString(bytes, 0, i);
+                    string message = rest + Encoding.UTF8.GetString(bytes, 0, i);
                     Console.WriteLine("Socket received {0}", message);
                     rest = message.Substring(message.LastIndexOf('\n') + 1);
                     string[] strings = message.Substring(0, message.Length - rest.Length).Split('\n');
@@ -119,16 +119,15 @@ namespace Eldenix.Connection {
             // Only lines starting with '>' and containing STATE are used; for
             // '>STATE:123,CONNECTED,SUCCESS' the comma split gives CONNECTED as the second field.
             if (!string.IsNullOrEmpty(_line) && _line[0] == '>' && _line.Contains("STATE")) {
-                string[] array = _line.Split(',');
-                Invoker.Invoke(OpenvpnStateChanged, parseState(array[1]));
+                string[] fields = _line.Split(',');
+                Invoker.Invoke(OpenvpnStateChanged, parseState(fields[1]));
             }
         }
 
         private OpenvpnStates parseState(string _state) {
             try {
                 // Enum.Parse is case-sensitive; any name it can't map gives CONNECTING.
-                OpenvpnStates state = (OpenvpnStates)Enum.Parse(typeof(OpenvpnStates), _state);
-                return state;
+                return (OpenvpnStates)Enum.Parse(typeof(OpenvpnStates), _state);
             }
             catch {
                 return OpenvpnStates.CONNECTING;

@@ -29,31 +29,28 @@ namespace Eldenix.utils
 			{
 				_countryCode = "US";
 			}
-			return ResourceLoader.loadImageIgnoreErrors(string.Concat("flags/", _countryCode, ".png"));
+			return ResourceLoader.loadImageIgnoreErrors("flags/" + _countryCode + ".png");
 		}
 
 		public static BitmapImage loadImageIgnoreErrors(string _fullPathWithExtention)
 		{
-			BitmapImage bitmapImage;
-			_fullPathWithExtention = string.Concat("pack://application:,,,/resources/", _fullPathWithExtention);
+			_fullPathWithExtention = "pack://application:,,,/resources/" + _fullPathWithExtention;
 			try
 			{
-				using (Stream stream = System.Windows.Application.GetResourceStream(new Uri(_fullPathWithExtention, UriKind.RelativeOrAbsolute)).Stream)
+				using (Stream stream = Application.GetResourceStream(new Uri(_fullPathWithExtention, UriKind.RelativeOrAbsolute)).Stream)
 				{
-					BitmapImage bitmapImage1 = new BitmapImage();
-					bitmapImage1.BeginInit();
-					bitmapImage1.StreamSource = stream;
-					bitmapImage1.CacheOption = BitmapCacheOption.OnLoad;
-					bitmapImage1.EndInit();
-					bitmapImage = bitmapImage1;
+					BitmapImage bitmapImage = new BitmapImage();
+					bitmapImage.BeginInit();
+					bitmapImage.StreamSource = stream;
+					bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
+					bitmapImage.EndInit();
+					return bitmapImage;
 				}
-				return bitmapImage;
 			}
 			catch (Exception)
 			{
 			}
-			bitmapImage = null;
-			return bitmapImage;
+			return null;
 		}
 	}
 }

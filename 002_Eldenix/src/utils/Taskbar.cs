@@ -95,7 +95,7 @@ namespace Eldenix.utils
             connectionAnimationTimer = new System.Windows.Threading.DispatcherTimer();
             connectionAnimationTimer.Interval = TimeSpan.FromMilliseconds(ANIMATION_INTERVAL);
             connectionAnimationTimer.Tag = 0;
-            connectionAnimationTimer.Tick += (param0, param1) =>
+            connectionAnimationTimer.Tick += (_, __) =>
                 {
                     int step = (int)connectionAnimationTimer.Tag;
                     if (step == 0) icon.Icon = Properties.Resources.tb_connecting_0;
@@ -201,7 +201,7 @@ namespace Eldenix.utils
         {
             connectionAnimationTimer.Stop();
             icon.Icon = Properties.Resources.tb_disconnected;
-            icon.Text = string.Format("{0}\n{1}", Eldenix.App.NAME_MANE, Lang.current.disconnected);
+            icon.Text = string.Format("{0}\n{1}", App.NAME_MANE, Lang.current.disconnected);
             menuItemConnect.Text = Lang.current.connect;
         }
 

@@ -9,7 +9,7 @@ namespace Eldenix.Connection.Models
 {
 	public class Country
 	{
-		public static readonly Country AUTO = new Country("AUTO", CountryTypes.AUTO);
+		public static readonly Country AUTO = new Country(AUTO_CODE, CountryTypes.AUTO);
 
 		public const string AUTO_CODE = "AUTO";
 
@@ -36,19 +36,14 @@ namespace Eldenix.Connection.Models
 			get
 			{
 				Server result = null;
-				int num = 2147483647;
+				int maxPriority = int.MaxValue;
 				
-				using (List<Server>.Enumerator enumerator = this.servers.GetEnumerator())
+				foreach (Server server in this.servers)
 				{
-					while (enumerator.MoveNext())
+					if (server.priority > 0 && server.priority < maxPriority)
 					{
-						Server server = enumerator.Current;
-						
-						if (server.priority > 0 && server.priority < num)
-						{
-							num = server.priority;
-							result = server;
-						}
+						maxPriority = server.priority;
+						result = server;
 					}
 				}
 				
@@ -88,7 +83,7 @@ namespace Eldenix.Connection.Models
 			int.TryParse(_priority, out this.priority);
 			this.type = CountryTypes.AVAILABLE;
 			this.servers = _servers;
-			this.servers.Sort(new Comparison<Server>(Country.compareByPriority));
+			this.servers.Sort(Country.compareByPriority);
 			this.servers.Insert(0, Server.AUTO);
 		}
 

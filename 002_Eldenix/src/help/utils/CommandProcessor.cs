@@ -42,76 +42,70 @@ namespace Eldenix.help.utils
 
 		static CommandProcessor()
 		{
-			List<string> strs = new List<string>();
-			strs.Add("connections_reload");
-			strs.Add("showmain");
-			strs.Add("showsettings");
-			strs.Add("tapinstall");
-			strs.Add("tapremove");
-			CommandProcessor.ASK_BEFORE_PROCESS = strs;
+			ASK_BEFORE_PROCESS = new List<string> { RELOAD_CONNECTIONS, SHOW_MAIN_WINDOW, SHOW_SETTINGS_WINDOW, INSTALL_TAP, REMOVE_TAP };
 		}
 
 		public static string process(string _command)
 		{
-			string str;
-			if (string.Equals(_command, "clear"))
+			string result;
+			if (string.Equals(_command, RELOAD_CONNECTIONS_WITH_CERT))
 			{
-				str = CommandProcessor.processReloadConnectionsWithCert();
+				result = processReloadConnectionsWithCert();
 			}
-			else if (string.Equals(_command, "connections_reload"))
+			else if (string.Equals(_command, RELOAD_CONNECTIONS))
 			{
-				str = CommandProcessor.processReloadConnections();
+				result = processReloadConnections();
 			}
-			else if (string.Equals(_command, "getexceptions"))
+			else if (string.Equals(_command, GET_ERRORS_LOG))
 			{
-				str = CommandProcessor.processGetErrorsLog();
+				result = processGetErrorsLog();
 			}
-			else if (string.Equals(_command, "log"))
+			else if (string.Equals(_command, GET_CONNECTION_LOG))
 			{
-				str = CommandProcessor.processGetLog();
+				result = processGetLog();
 			}
-			else if (string.Equals(_command, "constate"))
+			else if (string.Equals(_command, GET_CONNECTION_STATE))
 			{
-				str = CommandProcessor.processGetConnectionState();
+				result = processGetConnectionState();
 			}
-			else if (string.Equals(_command, "getip"))
+			else if (string.Equals(_command, GET_IP))
 			{
-				str = CommandProcessor.processGetIp();
+				result = processGetIp();
 			}
-			else if (string.Equals(_command, "ipconfig"))
+			else if (string.Equals(_command, RUN_IPCONFIG))
 			{
-				str = CommandProcessor.processRunIpconfig();
+				result = processRunIpconfig();
 			}
-			else if (string.Equals(_command, "route"))
+			else if (string.Equals(_command, RUN_ROUTE))
 			{
-				str = CommandProcessor.processRunRoute();
+				result = processRunRoute();
 			}
-			else if (string.Equals(_command, "showmain"))
+			else if (string.Equals(_command, SHOW_MAIN_WINDOW))
 			{
-				str = CommandProcessor.processShowMainWindow();
+				result = processShowMainWindow();
 			}
-			else if (string.Equals(_command, "showsettings"))
+			else if (string.Equals(_command, SHOW_SETTINGS_WINDOW))
 			{
-				str = CommandProcessor.processShowSettingsWindow();
+				result = processShowSettingsWindow();
 			}
-			else if (string.Equals(_command, "tapinstall"))
+			else if (string.Equals(_command, INSTALL_TAP))
 			{
-				str = CommandProcessor.processInstallTap();
+				result = processInstallTap();
 			}
-			else if (string.Equals(_command, "tapremove"))
+			else if (string.Equals(_command, REMOVE_TAP))
 			{
-				str = CommandProcessor.processRemoveTap();
+				result = processRemoveTap();
 			}
 			else
 			{
-				str = string.Format("Command \"{0}\" not defined", _command);
+				result = string.Format("Command \"{0}\" not defined", _command);
 			}
-			return string.Format("{0} {1}", DateTime.Now, str);
+			return string.Format("{0} {1}", DateTime.Now, result);
 		}
 
 		private static string processConsoleCommand(string _command)
 		{
-			string str;
+			string result;
 			try
 			{
 				ProcessStartInfo processStartInfo = new ProcessStartInfo("cmd")
@@ -126,50 +120,48 @@ namespace Eldenix.help.utils
 				{
 					using (StreamWriter standardInput = process.StandardInput)
 					{
-						standardInput.WriteLine(string.Concat("chcp 65001 && ", _command, " && exit"));
+						standardInput.WriteLine("chcp 65001 && " + _command + " && exit");
 						standardInput.Flush();
 					}
-					str = process.StandardOutput.ReadToEnd();
+					result = process.StandardOutput.ReadToEnd();
 				}
 			}
 			catch (Exception exception)
 			{
-				str = exception.ToString();
+				result = exception.ToString();
 			}
-			return str;
+			return result;
 		}
 
 		private static string processGetConnectionState()
 		{
-			return string.Concat("Command \"constate\" processed\n", App.getConnectionManager.getConnectionState);
+			return "Command \"constate\" processed\n" + App.getConnectionManager.getConnectionState;
 		}
 
 		private static string processGetErrorsLog()
 		{
-			string str;
+			string result;
 			try
 			{
 				Log.flushErrorLog();
-				str = string.Concat("Command \"getexceptions\" processed\n", File.ReadAllText(Paths.LOG_FILE));
+				result = "Command \"getexceptions\" processed\n" + File.ReadAllText(Paths.LOG_FILE);
 			}
 			catch (Exception exception)
 			{
-				str = string.Concat("Command \"getexceptions\" failed, Can't read log file\n", exception);
+				result = "Command \"getexceptions\" failed, Can't read log file\n" + exception;
 			}
-			return str;
+			return result;
 		}
 
 		private static string processGetIp()
 		{
-			string str;
 			IpDetails ipDetails = App.getConnectionManager.getIpDetails;
-			str = (ipDetails != null ? string.Concat("Command \"getip\" processed\n", ipDetails.ip) : "Command \"getip\" processed\nIp is updating or not loaded yet");
-			return str;
+			return ipDetails != null ? "Command \"getip\" processed\n" + ipDetails.ip : "Command \"getip\" processed\nIp is updating or not loaded yet";
 		}
 
 		private static string processGetLog()
 		{
-			return string.Concat("Command \"log\" processed\n", Log.getConnectionLog);
+			return "Command \"log\" processed\n" + Log.getConnectionLog;
 		}
 
 		private static string processInstallTap()
@@ -186,7 +178,7 @@ namespace Eldenix.help.utils
 
 		private static string processReloadConnectionsWithCert()
 		{
-			string str;
+			string result;
 			try
 			{
 				List<FileInfo> fileInfos = new List<FileInfo>();
@@ -205,13 +197,13 @@ namespace Eldenix.help.utils
 					}
 				}
 				App.getConnectionManager.updateConnections();
-				str = "Command \"clear\" processed";
+				result = "Command \"clear\" processed";
 			}
 			catch (Exception)
 			{
-				str = "Command \"clear\" failed";
+				result = "Command \"clear\" failed";
 			}
-			return str;
+			return result;
 		}
 
 		private static string processRemoveTap()
@@ -222,12 +214,12 @@ namespace Eldenix.help.utils
 
 		private static string processRunIpconfig()
 		{
-			return string.Concat("Command \"ipconfig\" processed\n", CommandProcessor.processConsoleCommand("ipconfig /all"));
+			return "Command \"ipconfig\" processed\n" + processConsoleCommand("ipconfig /all");
 		}
 
 		private static string processRunRoute()
 		{
-			return string.Concat("Command \"route\" processed\n", CommandProcessor.processConsoleCommand("route print"));
+			return "Command \"route\" processed\n" + processConsoleCommand("route print");
 		}
 
 		private static string processShowMainWindow()
