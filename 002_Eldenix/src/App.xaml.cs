@@ -19,7 +19,7 @@ namespace Eldenix
 {
     public partial class App : Application
     {
-        public const string NAME_MANE = "Eldenix";
+        public const string NAME = "Eldenix";
         public const string VERSION = "3.3";
 
         private const string API_URL_ARGUMENT = "-api_url";

@@ -32,7 +32,7 @@ namespace Eldenix.Logs
 
             Log.NewMessage += Log_NewMessage;
             ConnectionLog.NewMessage += ConnectionLog_NewMessage;
-            App.getConnectionManager.ConnectionAbilityChanged += connector_ConnectionAbilityChanged;
+            App.getConnectionManager.ConnectionAbilityChanged += ConnectionManager_ConnectionAbilityChanged;
             text_con_state.Text = App.getConnectionManager.getConnectionAbility.ToString();
             
             colorize();
@@ -53,7 +53,7 @@ namespace Eldenix.Logs
         {
             Log.NewMessage -= Log_NewMessage;
             ConnectionLog.NewMessage -= ConnectionLog_NewMessage;
-            App.getConnectionManager.ConnectionAbilityChanged -= connector_ConnectionAbilityChanged;
+            App.getConnectionManager.ConnectionAbilityChanged -= ConnectionManager_ConnectionAbilityChanged;
 
             lv_log.ItemsSource = null;
             entityList.Clear();
@@ -122,7 +122,7 @@ namespace Eldenix.Logs
             rtb_connection_log.ScrollToEnd();
         }
 
-        private void connector_ConnectionAbilityChanged()
+        private void ConnectionManager_ConnectionAbilityChanged()
         {
             text_con_state.Text = App.getConnectionManager.getConnectionAbility.ToString();
         }

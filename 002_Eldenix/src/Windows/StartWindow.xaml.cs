@@ -13,16 +13,16 @@ namespace Eldenix.Windows {
 	public partial class StartWindow : BaseWindow {
 		public StartWindow() {
 			InitializeComponent();
-			Eldenix.utils.NetworkState.NetworkStateChanged += new VoidHandler(InternetStateWatcher_InternetStateChanged);
-			InternetStateWatcher_InternetStateChanged();
+			Eldenix.utils.NetworkState.NetworkStateChanged += NetworkState_NetworkStateChanged;
+			NetworkState_NetworkStateChanged();
 			Title = "Eldenix";
 		}
 
 		protected override void OnClosed(EventArgs e) {
-			Eldenix.utils.NetworkState.NetworkStateChanged -= new VoidHandler(InternetStateWatcher_InternetStateChanged);
+			Eldenix.utils.NetworkState.NetworkStateChanged -= NetworkState_NetworkStateChanged;
 		}
 
-		void InternetStateWatcher_InternetStateChanged() {
+		void NetworkState_NetworkStateChanged() {
 			txt_blocker.Text = Eldenix.utils.NetworkState.IsNetworkAvailable ? Lang.current.initialization : Lang.current.waiting_for_internet_connection;
 		}
 

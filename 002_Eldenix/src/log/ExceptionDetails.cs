@@ -7,18 +7,18 @@ namespace Eldenix.log
     {
         public static string getExceptionDetails(Exception e)
         {
-            StringBuilder exception = new StringBuilder();
+            StringBuilder details = new StringBuilder();
 
-            exception.AppendLine("Exception classes:");
-            exception.AppendLine(getExceptionTypeStack(e));
+            details.AppendLine("Exception classes:");
+            details.AppendLine(getExceptionTypeStack(e));
 
-            exception.AppendLine("Exception messages:");
-            exception.AppendLine(getExceptionMessageStack(e));
+            details.AppendLine("Exception messages:");
+            details.AppendLine(getExceptionMessageStack(e));
 
-            exception.AppendLine("Stack Traces:");
-            exception.AppendLine(getExceptionCallStack(e));
+            details.AppendLine("Stack Traces:");
+            details.AppendLine(getExceptionCallStack(e));
 
-            return exception.ToString();
+            return details.ToString();
         }
 
         private static string getExceptionTypeStack(Exception e)

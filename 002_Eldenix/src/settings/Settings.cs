@@ -60,8 +60,8 @@ namespace Eldenix.settings
                 byte[] data = ProtectedData.Unprotect(encryptedData, ENTROPY, DataProtectionScope.LocalMachine);
 
                 XmlDocument document = new XmlDocument();
-                using (MemoryStream convert = new MemoryStream(data))
-                using (XmlReader reader = XmlReader.Create(convert))
+                using (MemoryStream stream = new MemoryStream(data))
+                using (XmlReader reader = XmlReader.Create(stream))
                 {
                     document.Load(reader);
                 }
@@ -151,9 +151,9 @@ namespace Eldenix.settings
 
         public static void save()
         {
-            using (MemoryStream convert = new MemoryStream())
+            using (MemoryStream stream = new MemoryStream())
             {
-                using (XmlWriter writer = XmlWriter.Create(convert))
+                using (XmlWriter writer = XmlWriter.Create(stream))
                 {
                     writer.WriteStartDocument();
                     writer.WriteStartElement("settings");
@@ -201,7 +201,7 @@ namespace Eldenix.settings
 
                 try
                 {
-                    byte[] encryptedData = ProtectedData.Protect(convert.ToArray(), ENTROPY, DataProtectionScope.LocalMachine);
+                    byte[] encryptedData = ProtectedData.Protect(stream.ToArray(), ENTROPY, DataProtectionScope.LocalMachine);
                     Paths.writeAllBytesIgnoringErrors(Paths.PREFERENCES, encryptedData);
                 }
                 catch (Exception) { }

@@ -12,7 +12,7 @@ namespace Eldenix.utils
     public static class Paths
     {
         public static readonly string INSTALL_DIR = AppDomain.CurrentDomain.BaseDirectory;
-        public static readonly string WORK_DIR = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), App.NAME_MANE);
+        public static readonly string WORK_DIR = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), App.NAME);
         public static readonly string TEMP_DIR = Path.Combine(WORK_DIR, "temp");
         public static readonly string UPDATE_DIR = Path.Combine(WORK_DIR, "updates");
 

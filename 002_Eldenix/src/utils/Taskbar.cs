@@ -55,7 +55,7 @@ namespace Eldenix.utils
             icon = new NotifyIcon();
             icon.Visible = true;
             icon.Icon = Properties.Resources.tb_loading;
-            icon.Text = string.Format("{0} {1}\n{2}", App.NAME_MANE, App.VERSION, STUFF[new Random().Next(STUFF.Length)]);
+            icon.Text = string.Format("{0} {1}\n{2}", App.NAME, App.VERSION, STUFF[new Random().Next(STUFF.Length)]);
             //menu
             menu = new ContextMenuStrip();
             menu.ImageScalingSize = new Size(24, 16);
@@ -201,14 +201,14 @@ namespace Eldenix.utils
         {
             connectionAnimationTimer.Stop();
             icon.Icon = Properties.Resources.tb_disconnected;
-            icon.Text = string.Format("{0}\n{1}", App.NAME_MANE, Lang.current.disconnected);
+            icon.Text = string.Format("{0}\n{1}", App.NAME, Lang.current.disconnected);
             menuItemConnect.Text = Lang.current.connect;
         }
 
         private void setConnecting()
         {
             connectionAnimationTimer.Start();
-            setIconText("{0}\n{1}\n{2}, {3}", App.NAME_MANE, Lang.current.connecting, App.getConnectionManager.getConnectingCountry.getName, App.getConnectionManager.getConnectingServer.name);
+            setIconText("{0}\n{1}\n{2}, {3}", App.NAME, Lang.current.connecting, App.getConnectionManager.getConnectingCountry.getName, App.getConnectionManager.getConnectingServer.name);
             menuItemConnect.Text = Lang.current.disconnect;
         }
 
@@ -216,7 +216,7 @@ namespace Eldenix.utils
         {
             connectionAnimationTimer.Stop();
             icon.Icon = Properties.Resources.tb_connected;
-            setIconText("{0}\n{1}\n{2}, {3}", App.NAME_MANE, Lang.current.connected, App.getConnectionManager.getConnectingCountry.getName, App.getConnectionManager.getConnectingServer.name);
+            setIconText("{0}\n{1}\n{2}, {3}", App.NAME, Lang.current.connected, App.getConnectionManager.getConnectingCountry.getName, App.getConnectionManager.getConnectingServer.name);
             menuItemConnect.Text = Lang.current.disconnect;
         }
 
@@ -331,12 +331,12 @@ namespace Eldenix.utils
             if (!NetworkState.IsNetworkAvailable)
             {
                 icon.Icon = Properties.Resources.tb_nonetwork;
-                icon.Text = string.Format("{0} {1}\n{2}", App.NAME_MANE, App.VERSION, Lang.current.no_connection_to_internet);
+                icon.Text = string.Format("{0} {1}\n{2}", App.NAME, App.VERSION, Lang.current.no_connection_to_internet);
             }
             else if (!App.getAuthManager.IsAuthorized)
             {
                 icon.Icon = Properties.Resources.tb_loading;
-                icon.Text = string.Format("{0} {1}\n{2}", App.NAME_MANE, App.VERSION, Lang.current.initialization);
+                icon.Text = string.Format("{0} {1}\n{2}", App.NAME, App.VERSION, Lang.current.initialization);
             }
             else
             {
@@ -381,7 +381,7 @@ namespace Eldenix.utils
                 case NotifyType.ERROR: timeout = TIMEOUT_ERROR; tooltipIcon = ToolTipIcon.Error; break;
             }
             onBalloonTipClicked = _onBalloonTipClicked;
-            icon.ShowBalloonTip(timeout, App.NAME_MANE, _text, tooltipIcon);
+            icon.ShowBalloonTip(timeout, App.NAME, _text, tooltipIcon);
         }
 
     }

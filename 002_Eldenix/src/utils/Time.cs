@@ -37,16 +37,16 @@ namespace Eldenix.utils
 			return String.Empty;
 		}
 
-		public static String toHours( Int32 _hourCunt )
+		public static String toHours( Int32 _hourCount )
 		{
-			switch ( getPostfix( _hourCunt ) )
+			switch ( getPostfix( _hourCount ) )
 			{
 				case PostfixTypes.SINGULAR:
-					return String.Format( "{0} {1}", _hourCunt, Lang.current.hour );
+					return String.Format( "{0} {1}", _hourCount, Lang.current.hour );
 				case PostfixTypes.PLURAL23:
-					return String.Format( "{0} {1}", _hourCunt, Lang.current.hours23 );
+					return String.Format( "{0} {1}", _hourCount, Lang.current.hours23 );
 				case PostfixTypes.PLURAL:
-					return String.Format( "{0} {1}", _hourCunt, Lang.current.hours );
+					return String.Format( "{0} {1}", _hourCount, Lang.current.hours );
 			}
 			return String.Empty;
 		}

@@ -13,7 +13,7 @@ namespace Eldenix.Techsupport.Views {
             this.Title = Lang.current.command_dialog_title;
             // A null or empty report collapses the expander and uses the plain command prompt.
             if (string.IsNullOrEmpty(_report)) {
-                this.exnder.Visibility = Visibility.Collapsed;
+                this.expander.Visibility = Visibility.Collapsed;
                 this.text_header.Text = string.Format(Lang.current.ask_to_process_command, _command);
             } else {
                 this.text_header.Text = string.Format(Lang.current.ask_to_upload_log, _command);

@@ -21,14 +21,14 @@ namespace Eldenix.auth.views
         {
             // Subscribed only while the page is open and removed in OnClosed, so a replaced start
             // page stops updating.
-            NetworkState.NetworkStateChanged += InternetStateWatcher_InternetStateChanged;
+            NetworkState.NetworkStateChanged += NetworkState_NetworkStateChanged;
 
             updateStatus();
         }
 
         public override void OnClosed()
         {
-            NetworkState.NetworkStateChanged -= InternetStateWatcher_InternetStateChanged;
+            NetworkState.NetworkStateChanged -= NetworkState_NetworkStateChanged;
         }
 
         public override string getTitle()
@@ -36,7 +36,7 @@ namespace Eldenix.auth.views
             return "Eldenix";
         }
 
-        void InternetStateWatcher_InternetStateChanged()
+        void NetworkState_NetworkStateChanged()
         {
             updateStatus();
         }

@@ -9,10 +9,10 @@ namespace Eldenix.help.models
         public readonly string question;
         public readonly string answer;
 
-        public FaqItem(string _content, string _question)
+        public FaqItem(string _question, string _answer)
         {
-            question = _content;
-            answer = _question;
+            question = _question;
+            answer = _answer;
         }
     }
 }

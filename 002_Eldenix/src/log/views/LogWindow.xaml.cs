@@ -39,7 +39,7 @@ namespace Eldenix.log.views {
 			Log.NewConnectionLogItem += Log_NewConnectionLogItem;
 			Log.NewErrorLogItem += Log_NewErrorLogItem;
 			Log.NewApiLogItem += Log_NewApiLogItem;
-			App.getConnectionManager.ConnectionAbilityChanged += Connector_ConnectionAbilityChanged;
+			App.getConnectionManager.ConnectionAbilityChanged += ConnectionManager_ConnectionAbilityChanged;
 			
 			// Stored items are copied into the controls once here; later items come only through
 			// the events subscribed above.
@@ -61,7 +61,7 @@ namespace Eldenix.log.views {
 			Log.NewConnectionLogItem -= Log_NewConnectionLogItem;
 			Log.NewErrorLogItem -= Log_NewErrorLogItem;
 			Log.NewApiLogItem -= Log_NewApiLogItem;
-			App.getConnectionManager.ConnectionAbilityChanged -= Connector_ConnectionAbilityChanged;
+			App.getConnectionManager.ConnectionAbilityChanged -= ConnectionManager_ConnectionAbilityChanged;
 		}
 
 		void Log_NewConnectionLogItem (ConnectionLogItem _connectionLogItem) {
@@ -74,7 +74,7 @@ namespace Eldenix.log.views {
 			addApiLogItem(_apiLogItem);
 		}
 
-		void Connector_ConnectionAbilityChanged () {
+		void ConnectionManager_ConnectionAbilityChanged () {
 			textConnectionAbility.Text = App.getConnectionManager.getConnectionAbility.ToString();
 		}
 

@@ -25,7 +25,7 @@ namespace Eldenix.payment.views {
 		/// </summary>
 		const int ERROR_COUPON_WRONG = 1;
 		const int ERROR_COUPON_ALREADY_ACTIVATED = 2;
-		const int ERROR_INTERNAL_ERROR = 3;
+		const int ERROR_COUPON_ACTIVATION_DENIED = 3;
 		const int ERROR_COUPON_CODE_NOT_ENTERED = 7;
 
 		/// <summary>
@@ -257,7 +257,7 @@ namespace Eldenix.payment.views {
                 case ERROR_COUPON_ALREADY_ACTIVATED:
                     textErrorMessage.Text = Lang.current.entered_coupon_is_already_activated;
                     break;
-                case ERROR_INTERNAL_ERROR:
+                case ERROR_COUPON_ACTIVATION_DENIED:
                     textErrorMessage.Text = Lang.current.coupon_activation_denied;
                     break;
             }

@@ -24,9 +24,9 @@ namespace Eldenix.payment.views
 			switch ( coupon.type )
 			{
 				case CouponType.DAYS:
-					Int32 d = 0;
-					Int32.TryParse( coupon.value, out d );
-					textCouponDescription.Text = Lang.current.added_days + " " + Time.toDays( d );
+					Int32 days = 0;
+					Int32.TryParse( coupon.value, out days );
+					textCouponDescription.Text = Lang.current.added_days + " " + Time.toDays( days );
 					break;
 				case CouponType.BONUS:
 					textCouponDescription.Text = Lang.current.added_lifetime + " " + coupon.value + " %";

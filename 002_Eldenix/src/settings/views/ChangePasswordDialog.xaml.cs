@@ -21,10 +21,10 @@ namespace Eldenix.settings.views {
 		public ChangePasswordDialog() {
 			InitializeComponent();
 			
-			App.getSettingsManager.PasswordChanged += api_eChangePass;
-			App.getSettingsManager.PasswordChangeFailed += api_eError;
-			NetworkState.NetworkStateChanged += InternetStateWatcher_InternetStateChanged;
-			InternetStateWatcher_InternetStateChanged();
+			App.getSettingsManager.PasswordChanged += SettingsManager_PasswordChanged;
+			App.getSettingsManager.PasswordChangeFailed += SettingsManager_PasswordChangeFailed;
+			NetworkState.NetworkStateChanged += NetworkState_NetworkStateChanged;
+			NetworkState_NetworkStateChanged();
 
 			text_error.Visibility = Visibility.Collapsed;
 		}
@@ -35,19 +35,19 @@ namespace Eldenix.settings.views {
 				e.Cancel = true;
 				return;
 			}
-			App.getSettingsManager.PasswordChanged -= api_eChangePass;
-			App.getSettingsManager.PasswordChangeFailed -= api_eError;
-			NetworkState.NetworkStateChanged -= InternetStateWatcher_InternetStateChanged;
+			App.getSettingsManager.PasswordChanged -= SettingsManager_PasswordChanged;
+			App.getSettingsManager.PasswordChangeFailed -= SettingsManager_PasswordChangeFailed;
+			NetworkState.NetworkStateChanged -= NetworkState_NetworkStateChanged;
 		}
 
 		//==========================================================================================================
 		// API
 
-		private void api_eError(int _value) {
+		private void SettingsManager_PasswordChangeFailed(int _value) {
 			showErr(_value);
 		}
 
-		private void api_eChangePass() {
+		private void SettingsManager_PasswordChanged() {
 			isBlocked = false;
 			DialogResult = true;
 		}
@@ -112,7 +112,7 @@ namespace Eldenix.settings.views {
 			grd_content.IsEnabled = true;
 		}
 
-		private void InternetStateWatcher_InternetStateChanged() {
+		private void NetworkState_NetworkStateChanged() {
 			if (NetworkState.IsNetworkAvailable) {
 				unblock();
 			} else {

@@ -15,7 +15,7 @@ namespace Eldenix.settings.views
         public SettingsWindow()
         {
             InitializeComponent();
-            App.getPaymentManager.LinkedAccountsUpdated += tabAccount.PaymentManager_LinkedAccountsLoaded;
+            App.getPaymentManager.LinkedAccountsUpdated += tabAccount.PaymentManager_LinkedAccountsUpdated;
             App.getPaymentManager.AccountLinked += tabAccount.PaymentManager_AccountLinked;
             App.getPaymentManager.AccountLinkFailed += tabAccount.PaymentManager_AccountLinkFailed;
             App.getPaymentManager.AccountUnlinked += tabAccount.PaymentManager_AccountUnlinked;
@@ -35,7 +35,7 @@ namespace Eldenix.settings.views
         {
             instance = null;
             
-            App.getPaymentManager.LinkedAccountsUpdated -= tabAccount.PaymentManager_LinkedAccountsLoaded;
+            App.getPaymentManager.LinkedAccountsUpdated -= tabAccount.PaymentManager_LinkedAccountsUpdated;
             App.getPaymentManager.AccountLinked -= tabAccount.PaymentManager_AccountLinked;
             App.getPaymentManager.AccountLinkFailed -= tabAccount.PaymentManager_AccountLinkFailed;
             App.getPaymentManager.AccountUnlinked -= tabAccount.PaymentManager_AccountUnlinked;
