@@ -112,7 +112,7 @@ namespace Eldenix.help
             // The list is cleared and FaqUpdated fires at once with null items; onFaq later stores
             // the received list and fires FaqUpdated again.
             faqItems = null;
-            App.getApi.rFaq(getOsName(), "3.3");
+            App.getApi.rFaq(getOsName(), App.VERSION);
             if (FaqUpdated != null) FaqUpdated();
         }
 

@@ -73,13 +73,13 @@ namespace Eldenix.main
         {
             int seconds = App.getConnectionManager.getAvailableSeconds;
 
-            if (seconds >= 60*60*24) // 1 day
+            if (seconds >= Time.DAY)
             {
                 if (isShowingTimer) {
                     updateLimits();
                 }
                 
-                textTimer.Text = Time.toDays(seconds/(60*60*24));
+                textTimer.Text = Time.toDays(seconds / Time.DAY);
             }
             else
             {
@@ -114,7 +114,7 @@ namespace Eldenix.main
 
             lineProgressBarTimer.Visibility = Visibility.Collapsed;
 
-            bool isTimerMode = App.getConnectionManager.getAvailableSeconds >= 60*60*24;
+            bool isTimerMode = App.getConnectionManager.getAvailableSeconds >= Time.DAY;
             this.isShowingTimer = !isTimerMode;
             bool isVisible = App.getConnectionManager.getAvailableSeconds > 0;
 

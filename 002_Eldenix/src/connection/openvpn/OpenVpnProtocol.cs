@@ -117,7 +117,7 @@ namespace Eldenix.connection.openvpn
 
             StringBuilder sb = new StringBuilder();
             sb.AppendLine("management-hold");
-            sb.AppendLine(String.Format("management {0} {1}", "127.0.0.1", 53241));
+            sb.AppendLine(String.Format("management {0} {1}", ManagementInterface.HOST, ManagementInterface.PORT));
             sb.AppendLine("writepid temp/openvpn.pid");
             sb.AppendLine("dev tun");
             sb.AppendLine("comp-lzo no");

@@ -52,7 +52,7 @@ namespace Eldenix.help.views
         {
             Title = Lang.current.about;
             // The version number is fixed in code and placed into the localized format string.
-            textVersion.Text = String.Format(Lang.current.version, "3.3");
+            textVersion.Text = String.Format(Lang.current.version, App.VERSION);
 
             groupBaxDescription.Header = Lang.current.description;
             textDescription.Text = Lang.current.description_message;

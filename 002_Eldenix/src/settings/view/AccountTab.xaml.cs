@@ -1,3 +1,4 @@
+using Eldenix.payment;
 using Eldenix.payment.models;
 using Eldenix.payment.views;
 using Eldenix.settings.views;
@@ -19,7 +20,7 @@ namespace Eldenix.settings.view
             textMessage.hideMessage();
         }
 
-        public void PaymentManager_LinkedAccountsLoaded()
+        public void PaymentManager_LinkedAccountsUpdated()
         {
             var linkedAccounts = App.getPaymentManager.getLinkedAccounts;
             if (linkedAccounts == null)
@@ -156,13 +157,13 @@ namespace Eldenix.settings.view
         {
             switch (_errorId)
             {
-                case 4:
+                case PaymentManager.ERROR_INCORRECT_LINK_CODE:
                     textMessage.showErrorMessage(Lang.current.link_account_failed_no_such_code);
                     break;
-                case 5:
+                case PaymentManager.ERROR_INCORRECT_LINK_ACCOUNT:
                     textMessage.showErrorMessage(Lang.current.link_account_failed_wrong_account);
                     break;
-                case 6:
+                case PaymentManager.ERROR_CANNOT_UNLINK_MASTER_ACCOUNT:
                     textMessage.showErrorMessage(Lang.current.unlink_account_no_master_delete);
                     break;
                 default:
