@@ -98,11 +98,11 @@ namespace Eldenix
 			msgBlink.Interval = TimeSpan.FromMilliseconds(500);
 			// The captured flag toggles on each tick, so the support icon alternates between the
 			// message image and no image every 500 ms.
-			bool tmp = false;
+			bool msgIconShown = false;
 			msgBlink.Tick += (d, e) =>
 			{
-				img_support_state.Source = tmp ? null : Fun.loadResImg("main/chat_msg.png");
-				tmp = !tmp;
+				img_support_state.Source = msgIconShown ? null : Fun.loadResImg("main/chat_msg.png");
+				msgIconShown = !msgIconShown;
 			};
 		}
 
@@ -533,7 +533,7 @@ namespace Eldenix
 		/// </summary>
 		private void api_eError(int _value)
 		{
-			if (_value == 1)
+			if (_value == Api.ERR_CONNECTION_FAILED)
 			{
 				con_text_state.Foreground = App.red;
 				con_text_state.Text = l.err_server;
@@ -673,15 +673,15 @@ namespace Eldenix
 		{
 			for (int i = 0; i < con_lb_countries.Items.Count; i++)
 			{
-				object obj = con_lb_countries.Items[i];
-				if (obj is CountryView)
+				object item = con_lb_countries.Items[i];
+				if (item is CountryView)
 				{
-					(obj as CountryView).eClick -= selectCountry;
-					(obj as CountryView).Dispose();
+					(item as CountryView).eClick -= selectCountry;
+					(item as CountryView).Dispose();
 				}
-				else if (obj is CountryLockView)
+				else if (item is CountryLockView)
 				{
-					(obj as CountryLockView).Dispose();
+					(item as CountryLockView).Dispose();
 				}
 			}
 			con_lb_countries.Items.Clear();
@@ -690,14 +690,14 @@ namespace Eldenix
 				// Countries with sid "-2" get a CountryLockView, which cannot be clicked.
 				if (country.sid == "-2")
 				{
-					var tmp = new CountryLockView(country);
-					con_lb_countries.Items.Add(tmp);
+					var view = new CountryLockView(country);
+					con_lb_countries.Items.Add(view);
 				}
 				else
 				{
-					var tmp = new CountryView(country);
-					tmp.eClick += selectCountry;
-					con_lb_countries.Items.Add(tmp);
+					var view = new CountryView(country);
+					view.eClick += selectCountry;
+					con_lb_countries.Items.Add(view);
 				}
 			}
 			con_wait_servers.Visibility = Visibility.Hidden;
@@ -840,14 +840,14 @@ namespace Eldenix
 			}
 			for (int j = 0; j < pay_lb_durations.Items.Count; j++)
 			{
-				var obj = pay_lb_durations.Items[j];
-				if (obj is DurationView)
-					((DurationView)obj).eClick -= selectDuration;
-				else if (obj is DurationFreeView)
-					((DurationFreeView)obj).eClick -= selectFreeDuration;
-				else if (obj is DurationCoupon)
-					((DurationCoupon)obj).eClick -= selectCoupon;
-				((BaseUserControl)obj).Dispose();
+				var item = pay_lb_durations.Items[j];
+				if (item is DurationView)
+					((DurationView)item).eClick -= selectDuration;
+				else if (item is DurationFreeView)
+					((DurationFreeView)item).eClick -= selectFreeDuration;
+				else if (item is DurationCoupon)
+					((DurationCoupon)item).eClick -= selectCoupon;
+				((BaseUserControl)item).Dispose();
 			}
 			pay_lb_durations.Items.Clear();
 			var dc = new DurationCoupon();
@@ -857,15 +857,15 @@ namespace Eldenix
 			{
 				if (duration.isFree)
 				{
-					var durationtmp = new DurationFreeView(duration);
-					durationtmp.eClick += selectFreeDuration;
-					pay_lb_durations.Items.Add(durationtmp);
+					var view = new DurationFreeView(duration);
+					view.eClick += selectFreeDuration;
+					pay_lb_durations.Items.Add(view);
 				}
 				else
 				{
-					var durationtmp = new DurationView(duration);
-					durationtmp.eClick += selectDuration;
-					pay_lb_durations.Items.Add(durationtmp);
+					var view = new DurationView(duration);
+					view.eClick += selectDuration;
+					pay_lb_durations.Items.Add(view);
 				}
 			}
 		}
@@ -974,10 +974,10 @@ namespace Eldenix
 				// A random prefix keeps files with the same template name apart. The file is
 				// deleted after 30 s, which gives the browser time to open it.
 				String filename = Fun.generateId(5) + "_" + ps.tpl + ".htm";
-				String paysys = System.IO.Path.Combine(Paths.Temp, filename);
-				System.IO.File.WriteAllText(paysys, template);
-				Process.Start(paysys);
-				deleteFileAfterDelay(paysys, 30000);
+				String filePath = System.IO.Path.Combine(Paths.Temp, filename);
+				System.IO.File.WriteAllText(filePath, template);
+				Process.Start(filePath);
+				deleteFileAfterDelay(filePath, 30000);
 			}
 			catch (Exception e)
 			{
@@ -1071,7 +1071,7 @@ namespace Eldenix
 		{
 			// The handler goes on only if the checkbox differs from the stored setting or is in
 			// the indeterminate state. The same check is used for autoupdate and autoconnect.
-			if (!(set_chk_autorun.IsChecked != App.settings.autorun || !set_chk_autorun.IsChecked.HasValue))
+			if (set_chk_autorun.IsChecked == App.settings.autorun && set_chk_autorun.IsChecked.HasValue)
 			{
 				return;
 			}
@@ -1104,7 +1104,7 @@ namespace Eldenix
 
 		private void set_chk_autoupdate_Click(object sender, RoutedEventArgs e)
 		{
-			if (!(set_chk_autoupdate.IsChecked != App.settings.autoupdate || !set_chk_autoupdate.IsChecked.HasValue))
+			if (set_chk_autoupdate.IsChecked == App.settings.autoupdate && set_chk_autoupdate.IsChecked.HasValue)
 			{
 				return;
 			}
@@ -1118,7 +1118,7 @@ namespace Eldenix
 
 		private void set_chk_autoconnect_Click(object sender, RoutedEventArgs e)
 		{
-			if (!(set_chk_autoconnect.IsChecked != App.settings.autoconnect || !set_chk_autoconnect.IsChecked.HasValue))
+			if (set_chk_autoconnect.IsChecked == App.settings.autoconnect && set_chk_autoconnect.IsChecked.HasValue)
 			{
 				return;
 			}

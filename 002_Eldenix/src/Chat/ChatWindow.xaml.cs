@@ -35,10 +35,10 @@ namespace Eldenix.Chat
             InitializeComponent();
 
             // Connect to Helpdesk
-            App.chat.eState += (new Utils.dBool(chat_eState));
+            App.chat.eState += chat_eState;
             // Cached messages are replayed into the log after subscribing, shown as support
             // messages.
-            App.chat.eMsg += new Utils.dChatMsg(chat_eMsg);
+            App.chat.eMsg += chat_eMsg;
 
             // Add messages from Cache to log
             foreach (ChatMsg m in App.chat.Cache)

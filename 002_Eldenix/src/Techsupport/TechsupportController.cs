@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Management;
-using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
 using Eldenix.Preferences;
@@ -85,23 +84,23 @@ namespace Eldenix.Techsupport
 
 		static TechsupportController()
 		{
-			TechsupportController.openChatDelegate = new SimpleHandler(TechsupportController.openChatWindow);
+			TechsupportController.openChatDelegate = TechsupportController.openChatWindow;
 			TechsupportController.history = new List<ChatMessage>();
 			TechsupportController.sendingQueue = new List<string>();
-			Rpc.eChatState += new RpcChatStateHandler(TechsupportController.rpc_eChatState);
-			Rpc.eChatMessage += new RpcChatMessageHandler(TechsupportController.rpc_eChatMessage);
-			Rpc.eChatWrite += new RpcChatWriteHandler(TechsupportController.Rpc_eChatWrite);
-			Rpc.eChatCommand += new RpcChatCommandHandler(TechsupportController.rpc_eChatCommand);
-			Rpc.eQuestionList += new RpcQuestionList(TechsupportController.rpc_eQuestionList);
+			Rpc.eChatState += TechsupportController.rpc_eChatState;
+			Rpc.eChatMessage += TechsupportController.rpc_eChatMessage;
+			Rpc.eChatWrite += TechsupportController.Rpc_eChatWrite;
+			Rpc.eChatCommand += TechsupportController.rpc_eChatCommand;
+			Rpc.eQuestionList += TechsupportController.rpc_eQuestionList;
 			TechsupportController.statusCheckTimer = new DispatcherTimer();
-			TechsupportController.statusCheckTimer.Interval = TimeSpan.FromMilliseconds(300000.0);
-			TechsupportController.statusCheckTimer.Tick += delegate(object param0, EventArgs param1)
+			TechsupportController.statusCheckTimer.Interval = TimeSpan.FromMilliseconds(STATUS_CHECK_INTERVAL);
+			TechsupportController.statusCheckTimer.Tick += delegate(object sender, EventArgs e)
 			{
 				TechsupportController.updateOperatorState();
 			};
 			TechsupportController.messageCheckTimer = new DispatcherTimer();
-			TechsupportController.messageCheckTimer.Interval = TimeSpan.FromMilliseconds(60000.0);
-			TechsupportController.messageCheckTimer.Tick += delegate(object param0, EventArgs param1)
+			TechsupportController.messageCheckTimer.Interval = TimeSpan.FromMilliseconds(MESSAGE_CHECK_LONG_INTERVAL);
+			TechsupportController.messageCheckTimer.Tick += delegate(object sender, EventArgs e)
 			{
 				TechsupportController.updateMessages();
 			};
@@ -111,7 +110,7 @@ namespace Eldenix.Techsupport
 
 		private static void rpc_eChatState(bool _isOnline)
 		{
-			TechsupportController.operatorState = new bool?(_isOnline);
+			TechsupportController.operatorState = _isOnline;
 			if (TechsupportController.OperatorStateChanged != null)
 			{
 				TechsupportController.OperatorStateChanged();
@@ -142,9 +141,7 @@ namespace Eldenix.Techsupport
 
 		private static void Rpc_eChatWrite(bool _isSuccessfully)
 		{
-			List<string> list;
-			Monitor.Enter(list = TechsupportController.sendingQueue);
-			try
+			lock (TechsupportController.sendingQueue)
 			{
 				TechsupportController.sendingQueue.RemoveAt(0);
 				if (TechsupportController.sendingQueue.Count > 0)
@@ -152,32 +149,28 @@ namespace Eldenix.Techsupport
 					Rpc.rChatWrite(Base64.encode(TechsupportController.sendingQueue[0]));
 				}
 			}
-			finally
-			{
-				Monitor.Exit(list);
-			}
 		}
 
 		private static void rpc_eChatCommand(string _command)
 		{
 			ChatMessage chatMessage;
-			string text = string.Empty;
+			string report = string.Empty;
 			if (!CommandProcessor.ASK_BEFORE_PROCESS.Contains(_command))
 			{
-				text = CommandProcessor.process(_command);
+				report = CommandProcessor.process(_command);
 			}
-			CommandDialog commandDialog = new CommandDialog(_command, text);
+			CommandDialog commandDialog = new CommandDialog(_command, report);
 			if (TechsupportController.chatWindow != null)
 			{
 				commandDialog.Owner = TechsupportController.chatWindow;
 			}
-			if ((commandDialog.ShowDialog() ?? false))
+			if (commandDialog.ShowDialog() == true)
 			{
 				if (CommandProcessor.ASK_BEFORE_PROCESS.Contains(_command))
 				{
-					text = CommandProcessor.process(_command);
+					report = CommandProcessor.process(_command);
 				}
-				Rpc.rUploadLog(Base64.encode(text));
+				Rpc.rUploadLog(Base64.encode(report));
 				chatMessage = new ChatMessage(string.Format("{0} - {1}", _command, Lang.current.done), ChatMessageTypes.COMMAND);
 			}
 			else
@@ -210,13 +203,13 @@ namespace Eldenix.Techsupport
 				return;
 			}
 			TechsupportController.faqWindow = new FaqWindow();
-			TechsupportController.faqWindow.Closed += new EventHandler(TechsupportController.faqWindow_Closed);
+			TechsupportController.faqWindow.Closed += TechsupportController.faqWindow_Closed;
 			TechsupportController.faqWindow.Show();
 		}
 
 		private static void faqWindow_Closed(object sender, EventArgs e)
 		{
-			TechsupportController.faqWindow.Closed -= new EventHandler(TechsupportController.faqWindow_Closed);
+			TechsupportController.faqWindow.Closed -= TechsupportController.faqWindow_Closed;
 			TechsupportController.faqWindow = null;
 		}
 
@@ -229,8 +222,8 @@ namespace Eldenix.Techsupport
 				return;
 			}
 			TechsupportController.chatWindow = new ChatWindow(TechsupportController.history);
-			TechsupportController.chatWindow.Closed += new EventHandler(TechsupportController.chatWindow_Closed);
-			TechsupportController.messageCheckTimer.Interval = TimeSpan.FromMilliseconds(4000.0);
+			TechsupportController.chatWindow.Closed += TechsupportController.chatWindow_Closed;
+			TechsupportController.messageCheckTimer.Interval = TimeSpan.FromMilliseconds(MESSAGE_CHECK_SHORT_INTERVAL);
 			TechsupportController.unreadedCount = 0;
 			if (TechsupportController.UnreadedCountChanged != null)
 			{
@@ -242,15 +235,15 @@ namespace Eldenix.Techsupport
 
 		private static void chatWindow_Closed(object sender, EventArgs e)
 		{
-			TechsupportController.chatWindow.Closed -= new EventHandler(TechsupportController.chatWindow_Closed);
+			TechsupportController.chatWindow.Closed -= TechsupportController.chatWindow_Closed;
 			TechsupportController.chatWindow = null;
-			TechsupportController.messageCheckTimer.Interval = TimeSpan.FromMilliseconds(60000.0);
+			TechsupportController.messageCheckTimer.Interval = TimeSpan.FromMilliseconds(MESSAGE_CHECK_LONG_INTERVAL);
 			TechsupportController.statusCheckTimer.Stop();
 		}
 
 		public static void updateOperatorState()
 		{
-			TechsupportController.operatorState = default(bool?);
+			TechsupportController.operatorState = null;
 			if (TechsupportController.OperatorStateChanged != null)
 			{
 				TechsupportController.OperatorStateChanged();
@@ -278,19 +271,13 @@ namespace Eldenix.Techsupport
 			{
 				TechsupportController.NewMessageReceived(chatMessage);
 			}
-			List<string> list;
-			Monitor.Enter(list = TechsupportController.sendingQueue);
-			try
+			lock (TechsupportController.sendingQueue)
 			{
 				TechsupportController.sendingQueue.Add(_msg);
 				if (TechsupportController.sendingQueue.Count == 1)
 				{
 					Rpc.rChatWrite(Base64.encode(TechsupportController.sendingQueue[0]));
 				}
-			}
-			finally
-			{
-				Monitor.Exit(list);
 			}
 		}
 

@@ -267,10 +267,10 @@ namespace Eldenix.Windows
 		void refreshTime()
 		{
 			int _sec = Connector.getAvailableSeconds;
-			if (_sec >= 86400)
+			if (_sec >= Time.DAY)
 			{
 				if (isShowingTimer) endRefreshLimits();
-				text_time.Text = Time.toDays(_sec / 86400);
+				text_time.Text = Time.toDays(_sec / Time.DAY);
 			}
 			else
 			{
@@ -305,7 +305,7 @@ namespace Eldenix.Windows
 		void endRefreshLimits()
 		{
 			blocker_time.Visibility = Visibility.Collapsed;
-			bool hideTime = Connector.getAvailableSeconds > 86400;
+			bool hideTime = Connector.getAvailableSeconds > Time.DAY;
 			isShowingTimer = !hideTime;
 			bool visible = Connector.getAvailableSeconds > 0;
 			int _count = Connector.getAvailableHours;

@@ -52,7 +52,7 @@ namespace Eldenix.Windows {
 		}
 
 		private void btn_authorization_window_Click(object sender, RoutedEventArgs e) {
-			AuthorizationWindow window = new AuthorizationWindow(0);
+			AuthorizationWindow window = new AuthorizationWindow(AuthorizationWindow.LOGIN_STATE);
 			window.ShowDialog();
 		}
 
@@ -73,11 +73,11 @@ namespace Eldenix.Windows {
 		}
 
 		private void btn_show_notify_Click(object sender, RoutedEventArgs e) {
-			TaskbarIcon.showNotify(NotifyType.INFO, $"{"Test message"}\n{"Test message. Test message"}", null, false);
+			TaskbarIcon.showNotify(NotifyType.INFO, "Test message\nTest message. Test message", null, false);
 		}
 
 		private void btn_show_chat_notify_Click(object sender, RoutedEventArgs e) {
-			TaskbarIcon.showNotify(NotifyType.INFO, $"{Lang.current.new_incoming_message}\n{"Test chat message. Test chat message"}", openChatDelegate, false);
+			TaskbarIcon.showNotify(NotifyType.INFO, $"{Lang.current.new_incoming_message}\nTest chat message. Test chat message", openChatDelegate, false);
 		}
 
 		/// <summary>

@@ -181,7 +181,7 @@ namespace Eldenix.Connection {
             string confPath = Path.Combine(App.WORK_DIR, "conf.ovpn");
             StringBuilder config = new StringBuilder();
             config.AppendLine("management-hold");
-            config.AppendLine(string.Format("management {0} {1}", "127.0.0.1", 53241));
+            config.AppendLine(string.Format("management {0} {1}", ManageInterface.HOST, ManageInterface.PORT));
             config.AppendLine("writepid temp/openvpn.pid");
             config.AppendLine("dev tun");
             config.AppendLine("cipher AES-256-CBC");
@@ -365,7 +365,7 @@ namespace Eldenix.Connection {
             } else {
                 ability = ConnectivityAbility.AVAILABLE;
             }
-            Invoker.Invoke(ConnectionAbilityChanged, new object[] { });
+            Invoker.Invoke(ConnectionAbilityChanged);
         }
 
         private static void changeState(ConnectionState _state) {
@@ -390,7 +390,7 @@ namespace Eldenix.Connection {
                     break;
             }
             showConnectedNotify = _state == ConnectionState.CONNECTED;
-            Invoker.Invoke(ConnectionStateChanged, new object[] { });
+            Invoker.Invoke(ConnectionStateChanged);
         }
 
 
@@ -403,7 +403,7 @@ namespace Eldenix.Connection {
             conUsername = null;
             conPassword = null;
             Rpc.rConnections(!gotCert());
-            Invoker.Invoke(BeginRefreshCountries, new object[] { });
+            Invoker.Invoke(BeginRefreshCountries);
         }
 
         private static string getUsernameHash(string _username) {
@@ -588,7 +588,7 @@ namespace Eldenix.Connection {
 
         private static void startTimer() {            
             secondTimer.Start();
-            Invoker.Invoke(eSecondTimer, new object[] { });
+            Invoker.Invoke(eSecondTimer);
         }
 
         private static void secondTimer_Tick(object sender, EventArgs e) {
@@ -598,9 +598,9 @@ namespace Eldenix.Connection {
                 disconnect();
                 refreshConnectionAbility();
                 refreshConnections();
-                Invoker.Invoke(eTimeOver, new object[] { });
+                Invoker.Invoke(eTimeOver);
             }
-            Invoker.Invoke(eSecondTimer, new object[] { });
+            Invoker.Invoke(eSecondTimer);
         }
 
         public static void addHour() {
@@ -699,7 +699,7 @@ namespace Eldenix.Connection {
         private static ManageInterface manageInterface;
 
 
-        private static SimpleHandler openMainDelegate = new SimpleHandler(App.openMainWindow);
+        private static SimpleHandler openMainDelegate = App.openMainWindow;
 
         private static bool showConnectedNotify = false;
         

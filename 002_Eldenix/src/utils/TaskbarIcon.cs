@@ -243,9 +243,9 @@ namespace Eldenix.Utils {
 					item.Name = country.code;
 					item.Tag = country;
 
-					bool b = country == selectedCountry;
-					item.Checked = b;
-					item.Font = b ? BOLD : menu.Font;
+					bool isSelected = country == selectedCountry;
+					item.Checked = isSelected;
+					item.Font = isSelected ? BOLD : menu.Font;
 					item.Image = (Bitmap)Resources.ResourceManager.GetObject(country.code);
 					item.Text = country.getName;
 
@@ -263,9 +263,9 @@ namespace Eldenix.Utils {
 			mi_connect.Image = (Bitmap)Resources.ResourceManager.GetObject(selectedCountry.code);
 
 			foreach (ToolStripMenuItem item in mi_connect_to.DropDown.Items) {
-				bool b = item.Tag == selectedCountry;
-				item.Checked = b;
-				item.Font = b ? BOLD : menu.Font;
+				bool isSelected = item.Tag == selectedCountry;
+				item.Checked = isSelected;
+				item.Font = isSelected ? BOLD : menu.Font;
 			}
 		}
 

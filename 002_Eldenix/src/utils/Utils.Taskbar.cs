@@ -88,10 +88,10 @@ namespace Eldenix.Utils {
       menu.Items.Add(CMI_EXIT);
       menu.Items[CMI_EXIT_INDEX].Name = CMI_EXIT;
 
-      menu.Opening += new System.ComponentModel.CancelEventHandler(ContextMenuStrip_Opening);
-      menu.ItemClicked += new System.Windows.Forms.ToolStripItemClickedEventHandler(ContextMenuStrip_ItemClicked);
+      menu.Opening += ContextMenuStrip_Opening;
+      menu.ItemClicked += ContextMenuStrip_ItemClicked;
 
-      icon.MouseClick += new MouseEventHandler(xIcon_MouseClick);
+      icon.MouseClick += icon_MouseClick;
 
       App.eLang += ApplyLang;
 
@@ -177,7 +177,7 @@ namespace Eldenix.Utils {
     /// Right click is left to the NotifyIcon, which opens the context menu. Any other button opens
     /// the main window.
     /// </summary>
-    private void xIcon_MouseClick(object sender, MouseEventArgs e) {
+    private void icon_MouseClick(object sender, MouseEventArgs e) {
       if (e.Button == System.Windows.Forms.MouseButtons.Right)
         return;
 
@@ -234,20 +234,20 @@ namespace Eldenix.Utils {
     }
 
     private void refreshToolTip() {
-      var sD = new System.Text.StringBuilder();
+      var toolTip = new System.Text.StringBuilder();
       var l = App.lang;
 
       // The first line is the product and version, and the second is the connection state, with
       // the country added while connecting or connected.
-      sD.Append("Eldenix").Append(" ").AppendLine(App.VerName);
+      toolTip.Append("Eldenix").Append(" ").AppendLine(App.VerName);
 
       switch (App.connector.getState) {
-        case Connection.State.disconnected: sD.Append(l.disconnected); break;
-        case Connection.State.connecting: sD.Append(l.connecting).Append(" (").Append(App.connector.getCountry.getName()).Append(")"); break;
-        case Connection.State.connected: sD.Append(l.connected).Append(" (").Append(App.connector.getCountry.getName()).Append(")"); break;
+        case Connection.State.disconnected: toolTip.Append(l.disconnected); break;
+        case Connection.State.connecting: toolTip.Append(l.connecting).Append(" (").Append(App.connector.getCountry.getName()).Append(")"); break;
+        case Connection.State.connected: toolTip.Append(l.connected).Append(" (").Append(App.connector.getCountry.getName()).Append(")"); break;
       }
 
-      icon.Text = sD.ToString();
+      icon.Text = toolTip.ToString();
     }
   } // Taskbar
 } // Ns

@@ -15,11 +15,11 @@ namespace Eldenix.Views
     public partial class CountryView : BaseUserControl
     {
 		private Int32 load;
-		private dOblect bg;
+		private dOblect onClick;
         /// <summary>
-        /// Custom accessors forward handlers to bg, which MouseDown calls with the country.
+        /// Custom accessors forward handlers to onClick, which MouseDown calls with the country.
         /// </summary>
-        public event dOblect eClick { add{bg+=value;} remove { bg -= value; } }
+        public event dOblect eClick { add{onClick+=value;} remove { onClick -= value; } }
 
         public readonly Country model;
 
@@ -53,8 +53,8 @@ namespace Eldenix.Views
 
         private void Border_MouseDown(object sender, MouseButtonEventArgs e)
         {
-			if (bg != null)
-				bg(model);
+			if (onClick != null)
+				onClick(model);
         }
     }
 }

@@ -50,15 +50,15 @@ namespace Eldenix.Techsupport.Views
             // pointer must be set before replaying the cache, because addMessage builds every
             // range from it.
             this.pointer = this.rtb_history.Document.ContentStart;
-            foreach (ChatMessage v in _messageCache)
+            foreach (ChatMessage message in _messageCache)
             {
-                this.addMessage(v);
+                this.addMessage(message);
             }
 
             // These are static events and are detached in OnClosed. Otherwise messages would keep
             // arriving at a closed window.
-            TechsupportController.OperatorStateChanged += new SimpleHandler(refreshSupportState);
-            TechsupportController.NewMessageReceived += new RpcChatMessageHandler(addMessage);
+            TechsupportController.OperatorStateChanged += refreshSupportState;
+            TechsupportController.NewMessageReceived += addMessage;
             TechsupportController.updateOperatorState();
             // Shows the current state straight away. While OperatorState is still null, this shows
             // the blocker.
@@ -69,8 +69,8 @@ namespace Eldenix.Techsupport.Views
         protected override void OnClosed(EventArgs e)
         {
             base.OnClosed(e);
-            TechsupportController.OperatorStateChanged -= new SimpleHandler(refreshSupportState);
-            TechsupportController.NewMessageReceived -= new RpcChatMessageHandler(addMessage);
+            TechsupportController.OperatorStateChanged -= refreshSupportState;
+            TechsupportController.NewMessageReceived -= addMessage;
         }
 
         private void btn_send_Click(object sender, RoutedEventArgs e)
