@@ -305,7 +305,7 @@ namespace Eldenix.Preferences
 
         private void lb_account_link_list_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            btn_account_remove.IsEnabled = !(lb_account_link_list.SelectedItem == null);
+            btn_account_remove.IsEnabled = lb_account_link_list.SelectedItem != null;
         }
 
         private void btn_account_remove_Click(object sender, RoutedEventArgs e)
@@ -383,8 +383,8 @@ namespace Eldenix.Preferences
 
         private void lv_port_forwarding_list_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            btn_port_forwarding_remove.IsEnabled = !(lv_port_forwarding_list.SelectedItem == null);
-            btn_port_forwarding_edit.IsEnabled = !(lv_port_forwarding_list.SelectedItem == null);
+            btn_port_forwarding_remove.IsEnabled = lv_port_forwarding_list.SelectedItem != null;
+            btn_port_forwarding_edit.IsEnabled = lv_port_forwarding_list.SelectedItem != null;
         }
 
         private void btn_port_forwarding_remove_Click(object sender, RoutedEventArgs e)

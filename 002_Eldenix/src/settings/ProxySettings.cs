@@ -71,12 +71,10 @@ namespace Eldenix.settings
                 proxy = null;
                 return;
             }
-            {
-                proxy = new WebProxy();
-                proxy.Address = systemWebProxy.GetProxy(TEST_URL);
-                // Only Basic credentials for the test address are copied.
-                if (systemWebProxy.Credentials != null) proxy.Credentials = systemWebProxy.Credentials.GetCredential(TEST_URL, "Basic");
-            }
+            proxy = new WebProxy();
+            proxy.Address = systemWebProxy.GetProxy(TEST_URL);
+            // Only Basic credentials for the test address are copied.
+            if (systemWebProxy.Credentials != null) proxy.Credentials = systemWebProxy.Credentials.GetCredential(TEST_URL, "Basic");
         }
 
         public static void setManualProxy(string _host, string _port, string _username, string _password)

@@ -113,7 +113,7 @@ namespace Eldenix.settings
             XmlNodeList nodeList = _document.GetElementsByTagName(_key);
             return nodeList.Count > 0
                  ? nodeList[0].InnerText
-                 : _defaultValue; ;
+                 : _defaultValue;
         }
 
         private static bool getBoolValue(XmlDocument _document, string _key, bool _defaultValue)
@@ -121,7 +121,7 @@ namespace Eldenix.settings
             string value = getValue(_document, _key, null);
             return value != null
                 ? Boolean.Parse(value)
-                : _defaultValue; ;
+                : _defaultValue;
         }
 
         private static int getIntValue(XmlDocument _document, string _key, int _defaultValue)
@@ -129,7 +129,7 @@ namespace Eldenix.settings
             string value = getValue(_document, _key, null);
             return value != null
                 ? Int32.Parse(value)
-                : _defaultValue; ;
+                : _defaultValue;
         }
 
         private static T getEnumValue<T>(XmlDocument _document, string _key, T _defaultValue)
@@ -137,7 +137,7 @@ namespace Eldenix.settings
             string value = getValue(_document, _key, null);
             return value != null
                 ? (T)Enum.Parse(typeof(T), value)
-                : _defaultValue; ;
+                : _defaultValue;
         }
 
         public static void setSettingsToDefault()

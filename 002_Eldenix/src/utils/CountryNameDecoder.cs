@@ -47,7 +47,6 @@ namespace Eldenix.utils
 			}
 			catch
 			{
-				;
 			}
 			
 			

@@ -173,7 +173,7 @@ namespace Eldenix.Utils
 
 			try
 			{
-				return new System.Globalization.RegionInfo(_code).DisplayName;
+				return new RegionInfo(_code).DisplayName;
 			}
 			catch { }
 
@@ -184,7 +184,7 @@ namespace Eldenix.Utils
 				if (ci.LCID == 0x7F)
 					continue;
 
-				System.Globalization.RegionInfo ri = new System.Globalization.RegionInfo(ci.LCID);
+				RegionInfo ri = new RegionInfo(ci.LCID);
 				if (ri.TwoLetterISORegionName == _code)
 					return ri.DisplayName;
 			}

@@ -7,9 +7,9 @@ namespace Eldenix.utils
 	{
 		public static void Invoke(Delegate _delegate, params object[] _args)
 		{
-			if (_delegate != null && System.Windows.Application.Current != null)
+			if (_delegate != null && Application.Current != null)
 			{
-				System.Windows.Application.Current.Dispatcher.Invoke(_delegate, _args);
+				Application.Current.Dispatcher.Invoke(_delegate, _args);
 			}
 		}
 	}

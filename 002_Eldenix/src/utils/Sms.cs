@@ -100,7 +100,7 @@ namespace Eldenix.Utils {
 
       // Only the exact string "1" counts as VAT included, and any other value, null included,
       // means without VAT.
-      vat = (_vat == "1") ? true : false;
+      vat = _vat == "1";
     }
 
     public override string ToString() {

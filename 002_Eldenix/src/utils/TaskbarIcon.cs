@@ -100,7 +100,7 @@ namespace Eldenix.Utils {
 			mi_refreshing = new ToolStripMenuItem();
 			mi_refreshing.Enabled = false;
 
-			Lang.LanguageChanged += new LanguageChangedHandler(localize);
+			Lang.LanguageChanged += localize;
 			localize();
 		}
 
@@ -116,12 +116,12 @@ namespace Eldenix.Utils {
 		/// <summary>Вызывается при потере авторизации</summary>
 		public static void onUnauthorize() {
 			hasAuthorized = false;
-			icon.MouseClick -= new MouseEventHandler(icon_MouseClick);
+			icon.MouseClick -= icon_MouseClick;
 			icon.BalloonTipClicked -= icon_BalloonTipClicked;
 			icon.BalloonTipClosed -= icon_BalloonTipClosed;
 
-			Connector.ConnectionAbilityChanged -= new SimpleHandler(connector_ConnectionAbilityChanged);
-			Connector.ConnectionStateChanged -= new SimpleHandler(Connector_ConnectionStateChanged);
+			Connector.ConnectionAbilityChanged -= connector_ConnectionAbilityChanged;
+			Connector.ConnectionStateChanged -= Connector_ConnectionStateChanged;
 			Connector.BeginRefreshCountries -= connector_BeginRefreshCountries;
 			Connector.EndRefreshCountries -= connector_EndRefreshCountries;
 			Connector.SelectCountryChanged -= connector_SelectCountryChanged;
@@ -141,12 +141,12 @@ namespace Eldenix.Utils {
 				return;
 			}
 			hasAuthorized = true;
-			icon.MouseClick += new MouseEventHandler(icon_MouseClick);
+			icon.MouseClick += icon_MouseClick;
 			icon.BalloonTipClicked += icon_BalloonTipClicked;
 			icon.BalloonTipClosed += icon_BalloonTipClosed;
 
-			Connector.ConnectionAbilityChanged += new SimpleHandler(connector_ConnectionAbilityChanged);
-			Connector.ConnectionStateChanged += new SimpleHandler(Connector_ConnectionStateChanged);
+			Connector.ConnectionAbilityChanged += connector_ConnectionAbilityChanged;
+			Connector.ConnectionStateChanged += Connector_ConnectionStateChanged;
 			Connector.BeginRefreshCountries += connector_BeginRefreshCountries;
 			Connector.EndRefreshCountries += connector_EndRefreshCountries;
 			Connector.SelectCountryChanged += connector_SelectCountryChanged;

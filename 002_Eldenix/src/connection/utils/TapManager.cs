@@ -50,7 +50,7 @@ namespace Eldenix.connection.utils
 
 		public static void install(BoolHandler _installingFinishedCallback)
 		{
-			startTapinstall(String.Concat("install \"", Paths.TAP_DRIVER, "\" tap0901"), _installingFinishedCallback);
+			startTapinstall("install \"" + Paths.TAP_DRIVER + "\" tap0901", _installingFinishedCallback);
 		}
 	}
 }

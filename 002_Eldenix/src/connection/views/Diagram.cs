@@ -78,7 +78,7 @@ namespace Eldenix.connection.views
             end.X   = Width - RIGHT_MARGIN;
             start.Y = end.Y = Height - BOTTOM_MARGIN;
 
-            double deltaHeight  = (double)(Height - TOP_MARGIN - BOTTOM_MARGIN) / OX_COUNT;
+            double deltaHeight  = (Height - TOP_MARGIN - BOTTOM_MARGIN) / OX_COUNT;
             double ySegment     = (double)ySegmentValue / OX_COUNT;
             double yLegendValue = ySegment;
 
@@ -91,7 +91,7 @@ namespace Eldenix.connection.views
 
                 formattedText  = new FormattedText(yLegendValue.ToString(), System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, arial, 8, axisPen.Brush);
                 textOrigin.X   = LEFT_MARGIN - formattedText.Width - 3;
-                textOrigin.Y   = end.Y - (int)(((double)formattedText.Height) / 2 + 1);
+                textOrigin.Y   = end.Y - (int)(formattedText.Height / 2 + 1);
                 dc.DrawText(formattedText, textOrigin);
 
                 yLegendValue += ySegment;
@@ -109,7 +109,7 @@ namespace Eldenix.connection.views
                 dc.DrawLine(subAxisPen, start, end);
 
                 formattedText  = new FormattedText(visibleValue.ToString(), System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, arial, 8, axisPen.Brush);
-                textOrigin.X   = end.X - (int)(((double)formattedText.Width) / 2 + 1);
+                textOrigin.X   = end.X - (int)(formattedText.Width / 2 + 1);
                 dc.DrawText(formattedText, textOrigin);
 
                 start.X -= OY_STEP;

@@ -66,7 +66,7 @@ namespace Eldenix.help.views
         {
             foreach(FaqItemView itemView in listBoxFaqItems.Items)
             {
-                if ((object)itemView != listBoxFaqItems.SelectedItem)
+                if (itemView != listBoxFaqItems.SelectedItem)
                 {
                     itemView.collapse();
                 }
