@@ -34,7 +34,7 @@ namespace Eldenix.updates.views
         private void buttonUpdate_Click(object sender, RoutedEventArgs e)
         {
             App.getUpdateManager.update();
-            switchPage(new DonwloadingPage(hostWindow));
+            switchPage(new DownloadingPage(hostWindow));
         }
 
         private void buttonSkipThisVersion_Click(object sender, RoutedEventArgs e)

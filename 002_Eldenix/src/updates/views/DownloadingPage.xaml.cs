@@ -12,9 +12,9 @@ namespace Eldenix.updates.views
     /// <summary>
     /// Interaction logic for DownloadingPage.xaml
     /// </summary>
-    public partial class DonwloadingPage : Eldenix.views.BasePage
+    public partial class DownloadingPage : Eldenix.views.BasePage
     {
-        public DonwloadingPage(Eldenix.views.BasePageHostWindow _parentWindow)
+        public DownloadingPage(Eldenix.views.BasePageHostWindow _parentWindow)
             : base(_parentWindow)
         {
             InitializeComponent();
