@@ -1,6 +1,7 @@
 using Eldenix.auth;
 using Eldenix.connection;
 using Eldenix.connection.models;
+using Eldenix.help;
 using Eldenix.help.models;
 using Eldenix.log;
 using Eldenix.payment;
@@ -614,11 +615,11 @@ namespace Eldenix.api
             }
             else if (_status == "USEREXISTS")
             {
-                Invoker.Invoke(new ErrorHandler(App.getAuthManager.onUsernameNotAvailable), 4);
+                Invoker.Invoke(new ErrorHandler(App.getAuthManager.onUsernameNotAvailable), AuthManager.ERROR_USERNAME_ALREADY_USED);
             }
             else if (_status == "WRONGUSERNAME")
             {
-                Invoker.Invoke(new ErrorHandler(App.getAuthManager.onUsernameNotAvailable), 2);
+                Invoker.Invoke(new ErrorHandler(App.getAuthManager.onUsernameNotAvailable), AuthManager.ERROR_USERNAME_IS_NOT_CORRECT);
             }
         }
 
@@ -635,20 +636,20 @@ namespace Eldenix.api
                     Invoker.Invoke(new VoidHandler(App.getAuthManager.onRegister));
                     break;
                 case "ERRORCODE":
-                    Invoker.Invoke(new ErrorHandler(App.getAuthManager.onRegisterFailed), 6);
+                    Invoker.Invoke(new ErrorHandler(App.getAuthManager.onRegisterFailed), AuthManager.ERROR_CAPTCHA_CODE_INCORRECT);
                     break;
                 case "ERRORSESSION":
-                    Invoker.Invoke(new ErrorHandler(App.getAuthManager.onRegisterFailed), 7);
+                    Invoker.Invoke(new ErrorHandler(App.getAuthManager.onRegisterFailed), AuthManager.ERROR_CAPTCHA_SESSION_HAS_EXPIRED);
                     break;
                 case "ERROREXIST":
                 case "USEREXISTS":
-                    Invoker.Invoke(new ErrorHandler(App.getAuthManager.onRegisterFailed), 4);
+                    Invoker.Invoke(new ErrorHandler(App.getAuthManager.onRegisterFailed), AuthManager.ERROR_USERNAME_ALREADY_USED);
                     break;
                 case "WRONGUSERNAME":
-                    Invoker.Invoke(new ErrorHandler(App.getAuthManager.onRegisterFailed), 2);
+                    Invoker.Invoke(new ErrorHandler(App.getAuthManager.onRegisterFailed), AuthManager.ERROR_USERNAME_IS_NOT_CORRECT);
                     break;
                 case "NOT_SUPPORTED_MAIL":
-                    Invoker.Invoke(new ErrorHandler(App.getAuthManager.onRegisterFailed), 8);
+                    Invoker.Invoke(new ErrorHandler(App.getAuthManager.onRegisterFailed), AuthManager.ERROR_USERNAME_EMAIL_NOT_SUPPORTED);
                     break;
             }
         }
@@ -822,10 +823,10 @@ namespace Eldenix.api
                     Invoker.Invoke(new VoidHandler(App.getHelpManager.onTicketSent));
                     break;
                 case "WRONG_EMAIL":
-                    Invoker.Invoke(new ErrorHandler(App.getHelpManager.onTicketSendFailed), 2);
+                    Invoker.Invoke(new ErrorHandler(App.getHelpManager.onTicketSendFailed), HelpManager.ERROR_EMAIL_IS_NOT_VALID);
                     break;
                 default:
-                    Invoker.Invoke(new ErrorHandler(App.getHelpManager.onTicketSendFailed), 4);
+                    Invoker.Invoke(new ErrorHandler(App.getHelpManager.onTicketSendFailed), HelpManager.ERROR_FAILED_TO_SEND_TICKET);
                     break;
             }
         }
@@ -849,13 +850,13 @@ namespace Eldenix.api
                     Invoker.Invoke(new CouponHandler(App.getPaymentManager.onCouponActivated), coupons);
                     break;
                 case "WRONG_COUPON":
-                    Invoker.Invoke(new ErrorHandler(App.getPaymentManager.onCouponActivativationFailed), 1);
+                    Invoker.Invoke(new ErrorHandler(App.getPaymentManager.onCouponActivativationFailed), PaymentManager.ERROR_INCORRECT_COUPON_CODE);
                     break;
                 case "ALREADY_ACTIVATED":
-                    Invoker.Invoke(new ErrorHandler(App.getPaymentManager.onCouponActivativationFailed), 2);
+                    Invoker.Invoke(new ErrorHandler(App.getPaymentManager.onCouponActivativationFailed), PaymentManager.ERROR_COUPON_ALREDY_ACTIVATED);
                     break;
                 case "ACTIVATION_DENIED":
-                    Invoker.Invoke(new ErrorHandler(App.getPaymentManager.onCouponActivativationFailed), 3);
+                    Invoker.Invoke(new ErrorHandler(App.getPaymentManager.onCouponActivativationFailed), PaymentManager.ERROR_COUPON_ACTIVATION_DENIED);
                     break;
             }
         }
@@ -955,10 +956,10 @@ namespace Eldenix.api
                     Invoker.Invoke(new VoidHandler(App.getPaymentManager.onAccountLinked));
                     break;
                 case "NO_SUCH_CODE":
-                    Invoker.Invoke(new ErrorHandler(App.getPaymentManager.onAccountLinkFailed), 4);
+                    Invoker.Invoke(new ErrorHandler(App.getPaymentManager.onAccountLinkFailed), PaymentManager.ERROR_INCORRECT_LINK_CODE);
                     break;
                 case "WRONG_ACCOUNT":
-                    Invoker.Invoke(new ErrorHandler(App.getPaymentManager.onAccountLinkFailed), 5);
+                    Invoker.Invoke(new ErrorHandler(App.getPaymentManager.onAccountLinkFailed), PaymentManager.ERROR_INCORRECT_LINK_ACCOUNT);
                     break;
             }
         }
@@ -976,7 +977,7 @@ namespace Eldenix.api
                     Invoker.Invoke(new VoidHandler(App.getPaymentManager.onAccountUnlinked));
                     break;
                 case "NO_MASTER_DELETE":
-                    Invoker.Invoke(new ErrorHandler(App.getPaymentManager.onAccountUnlinkFailed), 6);
+                    Invoker.Invoke(new ErrorHandler(App.getPaymentManager.onAccountUnlinkFailed), PaymentManager.ERROR_CANNOT_UNLINK_MASTER_ACCOUNT);
                     break;
             }
         }
@@ -994,7 +995,7 @@ namespace Eldenix.api
                     Invoker.Invoke(new VoidHandler(App.getSettingsManager.OnPasswordChanged));
                     break;
                 case "WRONG_OLD_PASSWORD":
-                    Invoker.Invoke(new ErrorHandler(App.getSettingsManager.OnPasswordChangeFailed), 3);
+                    Invoker.Invoke(new ErrorHandler(App.getSettingsManager.OnPasswordChangeFailed), SettingsManager.ERROR_OLD_PASSWORD_INCORRECT);
                     break;
             }
         }
