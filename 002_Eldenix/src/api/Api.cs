@@ -64,7 +64,7 @@ namespace Eldenix.api
                     switch (this.command.method)
                     {
                         case CommandMethod.GET:
-                            url_builder.Append(Base64.decode("aHR0cDovLzE3Mi4xNi4yNTUuMToxMDgwLw=="));
+                            url_builder.Append(Base64.decode(ApiConstants.INNER_API_URL));
                             url_builder.Append(this.command.name);
                             if (this.args.Length > 0)
                             {
@@ -73,7 +73,7 @@ namespace Eldenix.api
                             }
                             request = (HttpWebRequest)WebRequest.Create(url_builder.ToString());
                             request.Method = "GET";
-                            request.Timeout = 8000;
+                            request.Timeout = ApiConstants.REQUEST_TIMEOUT;
                             request.UserAgent = user_agent;
                             request.KeepAlive = false;
                             if (ProxySettings.getProxy != null)
@@ -94,7 +94,7 @@ namespace Eldenix.api
                             }
                             request = (HttpWebRequest)WebRequest.Create(url_builder.ToString());
                             request.Method = "POST";
-                            request.Timeout = 8000;
+                            request.Timeout = ApiConstants.REQUEST_TIMEOUT;
                             request.UserAgent = user_agent;
                             request.KeepAlive = false;
                             if (ProxySettings.getProxy != null)
@@ -190,9 +190,9 @@ namespace Eldenix.api
                 {
                     return;
                 }
-                if (this.resendCount < 3)
+                if (this.resendCount < ApiConstants.MAX_RESEND_COUNT)
                 {
-                    Thread.Sleep(2000);
+                    Thread.Sleep(ApiConstants.RESEND_DELAY);
                     if (this.apiEndpoint != null)
                     {
                         ApiEndpointsManager.reduceRating(this.apiEndpoint);
@@ -252,7 +252,7 @@ namespace Eldenix.api
             this.requestQueue = new List<Request>();
 
             DispatcherTimer sendingTimer = new DispatcherTimer();
-            sendingTimer.Interval = TimeSpan.FromMilliseconds(60000);
+            sendingTimer.Interval = TimeSpan.FromMilliseconds(ApiConstants.RESEND_QUEUE_DELAY);
             sendingTimer.Tick += delegate
             {
                 if (!NetworkState.IsNetworkAvailable)
@@ -365,7 +365,7 @@ namespace Eldenix.api
                     return false;
                 }
             }
-            if ((status == "UNAUTH") && (_command.id != ApiConstants.AUTHORIZE.id))
+            if ((status == ApiConstants.STATUS_UNAUTHORIZED) && (_command.id != ApiConstants.AUTHORIZE.id))
             {
                 Invoker.Invoke(new VoidHandler(App.getAuthManager.OnUnauthorized)); // force unauthorize
                 return true;
@@ -544,7 +544,7 @@ namespace Eldenix.api
 
         private void pAuthorize(string _status)
         {
-            if (_status == "OK")
+            if (_status == ApiConstants.STATUS_OK)
             {
                 Settings.username = tempUsername;
                 Settings.password = tempPassword;
@@ -609,7 +609,7 @@ namespace Eldenix.api
 
         private void pCheckUsername(string _status)
         {
-            if (_status == "OK")
+            if (_status == ApiConstants.STATUS_OK)
             {
                 Invoker.Invoke(new VoidHandler(App.getAuthManager.onUsernameAvailable));
             }
@@ -632,7 +632,7 @@ namespace Eldenix.api
         {
             switch (_status)
             {
-                case "OK":
+                case ApiConstants.STATUS_OK:
                     Invoker.Invoke(new VoidHandler(App.getAuthManager.onRegister));
                     break;
                 case "ERRORCODE":
@@ -656,16 +656,16 @@ namespace Eldenix.api
 
         public void rConnections(bool _loadCert)
         {
-            request(ApiConstants.CONNECTIONS, "pkcs12", _loadCert ? "1" : "0", "config", "0", "configVersion", "1");
+            request(ApiConstants.CONNECTIONS, "pkcs12", _loadCert ? ApiConstants.ENABLE : ApiConstants.DISABLE, "config", ApiConstants.DISABLE, "configVersion", "1");
         }
 
         private void pConnections(XmlDocument _document, string _status)
         {
             byte[] cert = null;
-            XmlNodeList pkcs12List = _document.GetElementsByTagName("pkcs12");
-            if (pkcs12List.Count > 0 && pkcs12List[0].InnerText.Length > 0)
+            XmlNodeList nodes = _document.GetElementsByTagName("pkcs12");
+            if (nodes.Count > 0 && nodes[0].InnerText.Length > 0)
             {
-                cert = System.Convert.FromBase64String(pkcs12List[0].InnerText);
+                cert = Convert.FromBase64String(nodes[0].InnerText);
             }
             List<Country> availableCountries = new List<Country>();
             foreach (XmlElement countryValue in _document.GetElementsByTagName("country"))
@@ -682,16 +682,16 @@ namespace Eldenix.api
                 availableCountries.Add(new Country(countryValue.GetAttribute("code")));
             }
             string authUsername = "";
-            pkcs12List = _document.GetElementsByTagName("username");
-            if (pkcs12List.Count > 0 && pkcs12List[0].InnerText.Length > 0)
+            nodes = _document.GetElementsByTagName("username");
+            if (nodes.Count > 0 && nodes[0].InnerText.Length > 0)
             {
-                authUsername = pkcs12List[0].InnerText;
+                authUsername = nodes[0].InnerText;
             }
             string authPassword = "";
-            pkcs12List = _document.GetElementsByTagName("password");
-            if (pkcs12List.Count > 0 && pkcs12List[0].InnerText.Length > 0)
+            nodes = _document.GetElementsByTagName("password");
+            if (nodes.Count > 0 && nodes[0].InnerText.Length > 0)
             {
-                authPassword = Base64.decode(pkcs12List[0].InnerText);
+                authPassword = Base64.decode(nodes[0].InnerText);
             }
             Invoker.Invoke(new ConnectionsHandler(App.getConnectionManager.onConnections), cert, availableCountries, authUsername, authPassword);
         }
@@ -703,7 +703,7 @@ namespace Eldenix.api
 
         private void pIp(XmlDocument _document, string _status)
         {
-            if (_status == "OK")
+            if (_status == ApiConstants.STATUS_OK)
             {
                 XmlElement ipDetailsElement = (XmlElement)_document.GetElementsByTagName("ip")[0];
                 Invoker.Invoke(new IpHandler(App.getConnectionManager.onIp), new IpDetails(ipDetailsElement.InnerText, ipDetailsElement.GetAttribute("country"), ipDetailsElement.GetAttribute("city"), ipDetailsElement.GetAttribute("vpn") == "1"));
@@ -721,7 +721,7 @@ namespace Eldenix.api
 
         private void pLimits(XmlDocument _document, string _status)
         {
-            if (_status == "OK")
+            if (_status == ApiConstants.STATUS_OK)
             {
                 XmlElement limits = (XmlElement)_document.GetElementsByTagName("limits")[0];
                 Invoker.Invoke(new LimitsHandler(App.getConnectionManager.onLimits), int.Parse(limits.GetAttribute("time")), int.Parse(limits.GetAttribute("hours")));
@@ -735,7 +735,7 @@ namespace Eldenix.api
 
         private void pPresharedConfig(XmlDocument _document, string _status)
         {
-            if (_status == "OK")
+            if (_status == ApiConstants.STATUS_OK)
             {
                 XmlElement pskElement = (XmlElement)_document.GetElementsByTagName("key")[0];
                 XmlElement ifconfigElement = (XmlElement)_document.GetElementsByTagName("ifconfig")[0];
@@ -771,7 +771,7 @@ namespace Eldenix.api
 
         private void pChatWrite(string _status)
         {
-            if (_status == "OK")
+            if (_status == ApiConstants.STATUS_OK)
             {
                 Invoker.Invoke(new VoidHandler(App.getHelpManager.onChatMessageSent));
             }
@@ -788,7 +788,7 @@ namespace Eldenix.api
 
         private void pChatState(string _status)
         {
-            Invoker.Invoke(new BoolHandler(App.getHelpManager.onSupportStatusUpdated), _status == "OK");
+            Invoker.Invoke(new BoolHandler(App.getHelpManager.onSupportStatusUpdated), _status == ApiConstants.STATUS_OK);
         }
 
         public void rFaq(string _osName, string _programVersion)
@@ -798,7 +798,7 @@ namespace Eldenix.api
 
         private void pFaq(XmlDocument _document, string _status)
         {
-            if (_status == "OK")
+            if (_status == ApiConstants.STATUS_OK)
             {
                 List<FaqItem> faqs = new List<FaqItem>();
                 XmlNodeList faqNodes = _document.GetElementsByTagName("pair");
@@ -819,7 +819,7 @@ namespace Eldenix.api
         {
             switch (_status)
             {
-                case "OK":
+                case ApiConstants.STATUS_OK:
                     Invoker.Invoke(new VoidHandler(App.getHelpManager.onTicketSent));
                     break;
                 case "WRONG_EMAIL":
@@ -840,7 +840,7 @@ namespace Eldenix.api
         {
             switch (_status)
             {
-                case "OK":
+                case ApiConstants.STATUS_OK:
                     List<Coupon> coupons = new List<Coupon>();
                     XmlNodeList addedNodes = _document.GetElementsByTagName("added");
                     foreach (XmlElement addedNode in addedNodes)
@@ -868,7 +868,7 @@ namespace Eldenix.api
 
         private void pAddHour(string _status)
         {
-            if (_status == "OK")
+            if (_status == ApiConstants.STATUS_OK)
             {
                 Invoker.Invoke(new VoidHandler(App.getPaymentManager.onHourAdded));
             }
@@ -952,7 +952,7 @@ namespace Eldenix.api
         {
             switch (_status)
             {
-                case "OK":
+                case ApiConstants.STATUS_OK:
                     Invoker.Invoke(new VoidHandler(App.getPaymentManager.onAccountLinked));
                     break;
                 case "NO_SUCH_CODE":
@@ -973,7 +973,7 @@ namespace Eldenix.api
         {
             switch (_status)
             {
-                case "OK":
+                case ApiConstants.STATUS_OK:
                     Invoker.Invoke(new VoidHandler(App.getPaymentManager.onAccountUnlinked));
                     break;
                 case "NO_MASTER_DELETE":
@@ -991,7 +991,7 @@ namespace Eldenix.api
         {
             switch (_status)
             {
-                case "OK":
+                case ApiConstants.STATUS_OK:
                     Invoker.Invoke(new VoidHandler(App.getSettingsManager.OnPasswordChanged));
                     break;
                 case "WRONG_OLD_PASSWORD":
@@ -1023,7 +1023,7 @@ namespace Eldenix.api
 
         private void pAddForwardingPort(string _status)
         {
-            if (_status == "OK")
+            if (_status == ApiConstants.STATUS_OK)
             {
                 Invoker.Invoke(new VoidHandler(App.getSettingsManager.OnPortForwardingAdded));
             }
@@ -1040,7 +1040,7 @@ namespace Eldenix.api
 
         private void pEditForwardingPort(string _status)
         {
-            if (_status == "OK")
+            if (_status == ApiConstants.STATUS_OK)
             {
                 Invoker.Invoke(new VoidHandler(App.getSettingsManager.OnPortForwardingEdit));
             }
@@ -1057,7 +1057,7 @@ namespace Eldenix.api
 
         private void pRemoveForwardingPort(string _status)
         {
-            if (_status == "OK")
+            if (_status == ApiConstants.STATUS_OK)
             {
                 Invoker.Invoke(new VoidHandler(App.getSettingsManager.OnPortForwardingRemoved));
             }
@@ -1074,7 +1074,7 @@ namespace Eldenix.api
 
         private void pCheckForUpdates(XmlDocument _document, string _status)
         {
-            if (_status == "OK")
+            if (_status == ApiConstants.STATUS_OK)
             {
                 App.getUpdateManager.OnCheckForUpdatesFinished(UpdatesDetails.fromXML(_document));
             }
@@ -1087,7 +1087,7 @@ namespace Eldenix.api
 
         private void pUploadLog(string _status)
         {
-            if (_status == "OK")
+            if (_status == ApiConstants.STATUS_OK)
             {
                 Console.WriteLine(">Api.pUploadLog. Log uploaded");
             }
@@ -1171,7 +1171,7 @@ namespace Eldenix.api
 
         private void pSetDynamicIp(string _response)
         {
-            if (_response == "OK")
+            if (_response == ApiConstants.STATUS_OK)
             {
                 Invoker.Invoke(new VoidHandler(App.getConnectionManager.onSetDynamicIp));
             }

@@ -15,8 +15,8 @@ namespace Eldenix.api {
         };
 
         private static readonly List<ApiEndpoint> DEFAULT_ENDPOINTS = new List<ApiEndpoint>() {
-            new ApiEndpointBase64("aHR0cHM6Ly93d3cuaGlkZW1hbi5uZXQvYXBpL2NhbGwv", 3),
-            new ApiEndpointBase64("aHR0cDovL3d3dy5oaWRlbWFuLm5ldC9hcGkvY2FsbC8=", 0),
+            new ApiEndpointBase64("aHR0cHM6Ly93d3cuaGlkZW1hbi5uZXQvYXBpL2NhbGwv", ApiEndpoint.HIGH_RATING),
+            new ApiEndpointBase64("aHR0cDovL3d3dy5oaWRlbWFuLm5ldC9hcGkvY2FsbC8=", ApiEndpoint.DEFAULT_RATING),
         };
 
         private static readonly Byte[] ENTROPY = new Byte[] { 0, 0, 0, 0, 0, 0, 0 };
@@ -122,7 +122,7 @@ namespace Eldenix.api {
                         return;
                     }
                 }
-                apiEndpoints.Add(new ApiEndpoint(_url, 0));
+                apiEndpoints.Add(new ApiEndpoint(_url, ApiEndpoint.DEFAULT_RATING));
             }
         }
     }

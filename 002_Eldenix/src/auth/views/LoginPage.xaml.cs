@@ -53,7 +53,7 @@ namespace Eldenix.auth.views
         /// </summary>
         void AuthManager_AuthorizationFailed()
         {
-            showError(3);
+            showError(AuthManager.ERROR_AUTHORIZATION_FAILED);
         }
 
         private void txtUsername_LostFocus(object sender, RoutedEventArgs e)
@@ -64,7 +64,7 @@ namespace Eldenix.auth.views
             {
                 if(!Regexes.EMAIL.IsMatch(txtUsername.Text.Trim()))
                 {
-                    showError(2);
+                    showError(AuthManager.ERROR_USERNAME_IS_NOT_CORRECT);
                     return;
                 }
 
@@ -91,7 +91,7 @@ namespace Eldenix.auth.views
         {
             // Typing a password clears only the empty-fields error; a bad e-mail or rejected-login
             // message stays.
-            if(errorId == 1)
+            if(errorId == AuthManager.ERROR_FIELDS_ARE_EMPTY)
             {
                 hideError();
             }
@@ -115,7 +115,7 @@ namespace Eldenix.auth.views
         protected override void OnLocalized()
         {
             // Redraws the error on screen in the new language.
-            if(errorId != 0)
+            if(errorId != AuthManager.NO_ERROR)
             {
                 showError(errorId);
             }
@@ -140,13 +140,13 @@ namespace Eldenix.auth.views
 
             if(string.IsNullOrEmpty(email) || string.IsNullOrEmpty(password))
             {
-                showError(1);
+                showError(AuthManager.ERROR_FIELDS_ARE_EMPTY);
                 return;
             }
 
             if(!Regexes.EMAIL.IsMatch(email))
             {
-                showError(2);
+                showError(AuthManager.ERROR_USERNAME_IS_NOT_CORRECT);
                 return;
             }
 
@@ -163,15 +163,15 @@ namespace Eldenix.auth.views
 
             switch(_errorId)
             {
-                case 1:
+                case AuthManager.ERROR_FIELDS_ARE_EMPTY:
                     textErrorMessage.Text = Lang.current.all_fields_should_be_filled_in;
                     break;
 
-                case 2:
+                case AuthManager.ERROR_USERNAME_IS_NOT_CORRECT:
                     textErrorMessage.Text = Lang.current.wrong_username;
                     break;
 
-                case 3:
+                case AuthManager.ERROR_AUTHORIZATION_FAILED:
                     textErrorMessage.Text = Lang.current.authorization_failed;
                     break;
 
@@ -185,7 +185,7 @@ namespace Eldenix.auth.views
 
         private void hideError()
         {
-            errorId = 0;
+            errorId = AuthManager.NO_ERROR;
 
             // Hidden rather than Collapsed, so the message keeps its space in the layout.
             textErrorMessage.Visibility = Visibility.Hidden;

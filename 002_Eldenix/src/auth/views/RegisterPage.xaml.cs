@@ -32,7 +32,7 @@ namespace Eldenix.auth.views
         {
             App.getAuthManager.UsernameAvailable += AuthManager_UsernameAvailable;
             App.getAuthManager.UsernameNotAvailable += AuthManager_UsernameNotAvailable;
-            App.getAuthManager.CaptchaLoaded += AuthManager_CaptchaLoad;
+            App.getAuthManager.CaptchaLoaded += AuthManager_CaptchaLoaded;
             App.getAuthManager.CaptchaLoadFailed += AuthManager_CaptchaLoadFailed;
             App.getAuthManager.RegisterFailed += AuthManager_RegisterFailed;
 
@@ -50,7 +50,7 @@ namespace Eldenix.auth.views
         {
             App.getAuthManager.UsernameAvailable -= AuthManager_UsernameAvailable;
             App.getAuthManager.UsernameNotAvailable -= AuthManager_UsernameNotAvailable;
-            App.getAuthManager.CaptchaLoaded -= AuthManager_CaptchaLoad;
+            App.getAuthManager.CaptchaLoaded -= AuthManager_CaptchaLoaded;
             App.getAuthManager.CaptchaLoadFailed -= AuthManager_CaptchaLoadFailed;
             App.getAuthManager.RegisterFailed -= AuthManager_RegisterFailed;
         }
@@ -65,7 +65,7 @@ namespace Eldenix.auth.views
             return Lang.current.registration_in_progress;
         }
 
-        void AuthManager_CaptchaLoad()
+        void AuthManager_CaptchaLoaded()
         {
             updateCaptcha();
         }
@@ -107,7 +107,7 @@ namespace Eldenix.auth.views
             {
                 if(!Regexes.EMAIL.IsMatch(txtUsername.Text.Trim()))
                 {
-                    showError(2);
+                    showError(AuthManager.ERROR_USERNAME_IS_NOT_CORRECT);
                     return;
                 }
 
@@ -124,7 +124,7 @@ namespace Eldenix.auth.views
         {
             // Typing in the e-mail box clears only the errors about the e-mail or empty fields;
             // errors 5, 6 and 7 stay.
-            if(errorId == 1 || errorId == 2 || errorId == 4 || errorId == 8)
+            if(errorId == AuthManager.ERROR_FIELDS_ARE_EMPTY || errorId == AuthManager.ERROR_USERNAME_IS_NOT_CORRECT || errorId == AuthManager.ERROR_USERNAME_ALREADY_USED || errorId == AuthManager.ERROR_USERNAME_EMAIL_NOT_SUPPORTED)
             {
                 hideError();
             }
@@ -149,12 +149,12 @@ namespace Eldenix.auth.views
 
             if(password != password2)
             {
-                showError(5);
+                showError(AuthManager.ERROR_PASSWORDS_MISSMATCH);
                 return;
             }
 
             // A match clears only the mismatch error and leaves any other message on screen.
-            if(errorId == 5)
+            if(errorId == AuthManager.ERROR_PASSWORDS_MISSMATCH)
             {
                 hideError();
             }
@@ -186,7 +186,7 @@ namespace Eldenix.auth.views
             imageCaptcha.ToolTip = Lang.current.click_to_refresh_captcha_image;
 
             // Redraws the error on screen in the new language.
-            if(errorId != 0)
+            if(errorId != AuthManager.NO_ERROR)
             {
                 showError(errorId);
             }
@@ -222,19 +222,19 @@ namespace Eldenix.auth.views
             // gives 1, not 5.
             if(string.IsNullOrEmpty(email) || string.IsNullOrEmpty(password) || string.IsNullOrEmpty(password2) || string.IsNullOrEmpty(captchaCode))
             {
-                showError(1);
+                showError(AuthManager.ERROR_FIELDS_ARE_EMPTY);
                 return;
             }
             
             if(!Regexes.EMAIL.IsMatch(email))
             {
-                showError(2);
+                showError(AuthManager.ERROR_USERNAME_IS_NOT_CORRECT);
                 return;
             }
 
             if(password != password2)
             {
-                showError(5);
+                showError(AuthManager.ERROR_PASSWORDS_MISSMATCH);
                 return;
             }
 
@@ -271,31 +271,31 @@ namespace Eldenix.auth.views
 
             switch(_errorId)
             {
-                case 1:
+                case AuthManager.ERROR_FIELDS_ARE_EMPTY:
                     textErrorMessage.Text = Lang.current.all_fields_should_be_filled_in;
                     break;
 
-                case 2:
+                case AuthManager.ERROR_USERNAME_IS_NOT_CORRECT:
                     textErrorMessage.Text = Lang.current.wrong_username;
                     break;
 
-                case 5:
+                case AuthManager.ERROR_PASSWORDS_MISSMATCH:
                     textErrorMessage.Text = Lang.current.passwords_do_not_match;
                     break;
 
-                case 6:
+                case AuthManager.ERROR_CAPTCHA_CODE_INCORRECT:
                     textErrorMessage.Text = Lang.current.wrong_verification_code;
                     break;
 
-                case 7:
+                case AuthManager.ERROR_CAPTCHA_SESSION_HAS_EXPIRED:
                     textErrorMessage.Text = Lang.current.session_has_expired;
                     break;
 
-                case 4:
+                case AuthManager.ERROR_USERNAME_ALREADY_USED:
                     textErrorMessage.Text = Lang.current.user_already_exists;
                     break;
 
-                case 8:
+                case AuthManager.ERROR_USERNAME_EMAIL_NOT_SUPPORTED:
                     textErrorMessage.Text = Lang.current.email_not_supported;
                     break;
 
@@ -307,7 +307,7 @@ namespace Eldenix.auth.views
 
         private void hideError()
         {
-            errorId = 0;
+            errorId = AuthManager.NO_ERROR;
 
             textErrorMessage.Visibility = Visibility.Hidden;
         }
