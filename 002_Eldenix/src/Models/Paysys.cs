@@ -16,7 +16,7 @@ namespace Eldenix.Models
     public readonly string url;
     public readonly string tpl;
 
-    public readonly System.Windows.Media.Imaging.BitmapImage ico;
+    public readonly BitmapImage ico;
 
     public Paysys(string _code, string _name, string _url, string _tpl, string _img)
     {

@@ -33,7 +33,7 @@ namespace Eldenix.updates
 
         private void AuthManager_Authorized()
         {
-            if(isAutoCheck == true)
+            if(isAutoCheck)
                 checkForUpdates();
         }
         
@@ -93,7 +93,7 @@ namespace Eldenix.updates
             updatesDetails = _updatesDetails;
 
             bool isUpdateAvailable = updatesDetails.versionCode > 16;
-            bool isUnapprovedVersion = !(updatesDetails.versionCode == Settings.skippedUpdateVersionCode);
+            bool isUnapprovedVersion = updatesDetails.versionCode != Settings.skippedUpdateVersionCode;
 
             Invoker.Invoke(CheckingForUpdatesFinished, isUpdateAvailable);
             

@@ -15,16 +15,16 @@ namespace Eldenix.updates.views
 
         public override void OnOpened()
         {
-            App.getUpdateManager.CheckingForUpdatesFinished += UpdatesManager_CheckingForUpdatesFinished;
+            App.getUpdateManager.CheckingForUpdatesFinished += UpdateManager_CheckingForUpdatesFinished;
             App.getUpdateManager.checkForUpdates();
         }
 
         public override void OnClosed()
         {
-            App.getUpdateManager.CheckingForUpdatesFinished -= UpdatesManager_CheckingForUpdatesFinished;
+            App.getUpdateManager.CheckingForUpdatesFinished -= UpdateManager_CheckingForUpdatesFinished;
         }
 
-        private void UpdatesManager_CheckingForUpdatesFinished(bool _isUpdateAvailable)
+        private void UpdateManager_CheckingForUpdatesFinished(bool _isUpdateAvailable)
         {
             if (_isUpdateAvailable)
                 switchPage(new UpdatePage(hostWindow));

@@ -24,16 +24,16 @@ namespace Eldenix.updates.views
         {
             // Subscribes only while the page is open. OnClosed must remove this handler so the
             // manager stops updating a closed page.
-            App.getUpdateManager.DownloadingUpdateProgressChanged += new DownloadingProgressChangedHandler(UpdatesManager_DownloadingUpdateProgressChanged);
+            App.getUpdateManager.DownloadingUpdateProgressChanged += UpdateManager_DownloadingUpdateProgressChanged;
         }
 
         public override void OnClosed()
         {
             // A new delegate with the same target and method removes the one added in OnOpened.
-            App.getUpdateManager.DownloadingUpdateProgressChanged -= new DownloadingProgressChangedHandler(UpdatesManager_DownloadingUpdateProgressChanged);
+            App.getUpdateManager.DownloadingUpdateProgressChanged -= UpdateManager_DownloadingUpdateProgressChanged;
         }
 
-        void UpdatesManager_DownloadingUpdateProgressChanged(long _bytesReceived, long _totalBytesToReceive, int _progressPercentage)
+        void UpdateManager_DownloadingUpdateProgressChanged(long _bytesReceived, long _totalBytesToReceive, int _progressPercentage)
         {
             // Converts bytes to kilobytes: 1536 bytes gives 1.5, which the caption shows as
             // 1.50KB.
@@ -41,7 +41,7 @@ namespace Eldenix.updates.views
             double totalBytesToReceive = _totalBytesToReceive / 1024f;
             textDownloadingProgress.Text = string.Format("{0:0.00}KB / {1:0.00}KB ({2}%)", bytesReceived, totalBytesToReceive, _progressPercentage);
             // The bar runs from 0 to 100, so the percentage is used unchanged.
-            progressBarDownloading.Value = (double)_progressPercentage;
+            progressBarDownloading.Value = _progressPercentage;
         }
 
         private void buttonCancel_Click(object sender, RoutedEventArgs e)
